@@ -1,0 +1,25 @@
+namespace MaxImConnection {
+    using MaxIm;
+
+    /// <summary>
+    /// Static constructor runs once, on first access to any member, creating the shared application
+    /// and both camera objects.
+    /// </summary>
+    public static class MaxImConnection {
+
+        static MaxImConnection() {
+            ApplicationMonitor = new Application();
+            MaxImConnectionAccess = new CCDCamera();
+            MaxImMainCameraConnectionAccess = new CCDCamera();
+
+            // LockApp keeps the imaging application running after this program releases it.
+            ApplicationMonitor.LockApp= true;
+        }
+
+        internal static Application ApplicationMonitor { get; private set; }
+
+        public static CCDCamera MaxImConnectionAccess { get; set; }
+
+        public static CCDCamera MaxImMainCameraConnectionAccess { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using MaxImConnection;
+using System.Timers;
+
+namespace FilterWheelAccess
+{
+    public class FilterWheel
+    {
+		/// <summary>
+		/// The timer fires on a thread-pool thread, so FWChanged handlers are never called on the
+		/// caller's thread.
+		/// </summary>
+		protected System.Timers.Timer UpdateTimer = new Timer();
+		/// <summary>
+		/// Starting at -1 makes the first successful read count as a change and raise the event
+		/// once.
+		/// </summary>
+		protected short myFilterWheelLastPosition = -1;
+
+		protected FilterWheel()
+		{
+			UpdateTimer.Interval = 50;
+			UpdateTimer.Enabled = true;
+			UpdateTimer.Start();
+		}
+    }
+}

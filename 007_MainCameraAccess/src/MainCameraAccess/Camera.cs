@@ -1,0 +1,42 @@
+using System;
+using System.Timers;
+
+namespace MainCameraAccess
+{
+    class Camera
+    {
+        protected int[,] LastImageArray;
+
+        protected Timer UpdateTimer = new Timer();
+
+        /// <summary>
+        /// The timer runs for every subclass and ticks every 50 ms. Elapsed is raised on a thread
+        /// pool thread, so any handler a subclass attaches also runs off the caller's thread.
+        /// </summary>
+        protected Camera()
+        {
+            UpdateTimer.Interval = 50;
+            UpdateTimer.Enabled = true;
+            UpdateTimer.Start();
+        }
+
+        /// <summary>
+        /// Copies a two-dimensional Array into ints element by element with Convert.ToInt32, so
+        /// each element must be convertible or the call throws.
+        /// </summary>
+        protected int[,] objArrToIntArr(Array arr, int x, int y)
+        {
+            int[,] temp = new int[x, y];
+
+                for (int y2 = 0; y2 < x; y2++)
+                {
+                    for (int x2 = 0; x2 < y; x2++)
+                    {
+                        temp[y2, x2] = Convert.ToInt32(arr.GetValue(y2, x2));
+                    }
+                }
+            
+            return temp;
+        }
+    }
+}
