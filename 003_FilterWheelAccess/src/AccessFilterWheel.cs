@@ -1,7 +1,5 @@
 using MaxImConnection;
 using TheSkyXConnection;
-using ToolsMaxImConnections;
-using ToolsTheSkyXConnections;
 using RestSharp;
 using System;
 using ASCOM.DriverAccess;

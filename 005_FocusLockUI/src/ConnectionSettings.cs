@@ -323,7 +323,7 @@ namespace FocusLockUI
                         // through MaxIm or TheSkyX.
                         if (Settings.Default.OnlyFocusBetweenExposures == true)
                         {
-                            if (giType == MainCameras.FocusLockMaxIm || giType == MainCameras.FocusLockTheSkyX)
+                            if (giType == MainCameras.MaxIm || giType == MainCameras.TheSkyX)
                             {
                                 myMainCamera = AccessMainCamera.AccessMainCameras(giType, strId2);
                                 this.myMainCamera.Connected = true;

@@ -409,10 +409,10 @@ namespace FocusLockUI
                 string[] cameraProfiles = { Settings.Default.CameraName }; 
                 MainCameras myCameras;
                 // A main camera is opened only when focusing is limited to gaps between exposures,
-                // and only for the two MaxIm modes. Its profile is the guide camera's name.
+                // and only for the MaxIm and TheSkyX modes. Its profile is the guide camera's name.
                 if ((Settings.Default.OnlyFocusBetweenExposures) && (Enum.TryParse(Settings.Default.CameraMode, out myCameras)))
                 {
-                    if (myCameras == MainCameras.MaxIm_5 || myCameras == MainCameras.MaxIm_6)
+                    if (myCameras == MainCameras.MaxIm || myCameras == MainCameras.TheSkyX)
                     {
                         myMainCamera = AccessMainCamera.AccessMainCameras(myCameras, cameraProfiles);
                         myMainCamera.Connected = true;

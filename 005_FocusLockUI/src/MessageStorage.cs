@@ -282,6 +282,19 @@ namespace FocusLockUI
                 }
             }
 
+            /// <summary>
+            /// Gets Message: The event log entry could not be written
+            /// </summary>
+            internal static string EventLoggerFailure
+            {
+                get
+                {
+                    string message = "FocusLock could not write to the event log.\n" +
+                        "Error reports will not be recorded. Please run the installer again with administrator rights.";
+                    return message;
+                }
+            }
+
         #endregion
     }
 }

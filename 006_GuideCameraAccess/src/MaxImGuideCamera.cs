@@ -11,8 +11,8 @@ namespace GuideCameraAccess
     {
 
         /// <summary>
-        /// Nothing subscribes MaxImCameraEventHandler here, and the base timer runs with no
-        /// handler.
+        /// MaxImCameraEventHandler is subscribed when Connected is set, and the base timer runs
+        /// with no handler.
         /// </summary>
         public MaxImGuideCamera()
         {
@@ -24,11 +24,26 @@ namespace GuideCameraAccess
         ////////////////////////////////////////////////////////////////////////////////
         public bool Connected
         {
-            // Only a getter exists, so this class does not satisfy the settable Connected of
-            // IGuideCamera.
             get
             {
                 return IsConnected();
+            }
+            set
+            {
+                // As for the MaxIm filter wheel, the shared link is created once and left enabled
+                // on disconnect; only the frame handler is removed.
+                if (value)
+                {
+                    if (MaxImConnection.MaxImConnection.MaxImConnectionAccess == null)
+                        MaxImConnection.MaxImConnection.MaxImConnectionAccess = new CCDCamera();
+                    MaxImConnection.MaxImConnection.MaxImConnectionAccess.LinkEnabled = true;
+                    MaxImConnection.MaxImConnection.MaxImConnectionAccess.Notify -= MaxImCameraEventHandler;
+                    MaxImConnection.MaxImConnection.MaxImConnectionAccess.Notify += MaxImCameraEventHandler;
+                }
+                else if (MaxImConnection.MaxImConnection.MaxImConnectionAccess != null)
+                {
+                    MaxImConnection.MaxImConnection.MaxImConnectionAccess.Notify -= MaxImCameraEventHandler;
+                }
             }
         }
 

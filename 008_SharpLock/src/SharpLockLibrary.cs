@@ -1624,7 +1624,7 @@ namespace SharpLock
 
         internal Double getReferenceRelativeRoundnessAngle()
         {
-            return ReferenceRelativeRoundnessAngleValue;
+            return Properties.Settings.Default.ReferenceRelativeRoundnessAngle;
         }
 
         internal Double getReferenceRelativeRoundness()
@@ -1659,7 +1659,7 @@ namespace SharpLock
 
         internal Double getOffsetReference()
         {
-            return Properties.Settings.Default.RelativeRoundnessOffset;
+            return Properties.Settings.Default.OffsetReference;
         }
 
         internal Double getCompLevel()
