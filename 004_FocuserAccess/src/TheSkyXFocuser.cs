@@ -34,8 +34,8 @@ namespace FocuserAccess
         }
 
         /// <summary>
-        /// Mirrors ASCOMFocuser.FindBacklash. Here MaxStep is the TheSkyX limit times 10, while
-        /// Position is the raw TheSkyX reading.
+        /// Mirrors ASCOMFocuser.FindBacklash. Here MaxStep and Position are the TheSkyX readings
+        /// times 10, the units move works in.
         /// </summary>
         private int findBacklash(int pos)
         {
@@ -252,7 +252,7 @@ namespace FocuserAccess
                 {
                     throw new Exception("Focuser must be connected to get the Focuser position");
                 }
-                return STheSkyXConn.TSXConnection.TSXHardwareConnection.focPosition;
+                return STheSkyXConn.TSXConnection.TSXHardwareConnection.focPosition * 10;
             }
         }
 

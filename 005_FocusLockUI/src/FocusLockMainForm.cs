@@ -461,6 +461,8 @@ namespace FocusLockUI
             var cSettings = new ConnectionSettings(myCamera, myFocuser, myFilterWheel, myMainCamera);
             cSettings.ShowDialog();
             Show();
+            // Mono leaves a window that was hidden while a dialog ran disabled afterwards.
+            Enabled = true;
             cSettings.GetSettings(out myCamera, out myFocuser, out myFilterWheel, out myMainCamera);
             UpdateConnectionStates();
             updateLockStartDisplay();

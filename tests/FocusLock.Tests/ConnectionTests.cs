@@ -1,0 +1,68 @@
+using System.Windows.Forms;
+using FocusLockUI;
+using FocusLockUI.Properties;
+using Xunit;
+
+namespace FocusLock.Tests
+{
+    /// <summary>
+    /// File > Connect All, Disconnect All and Connection Settings in the main window.
+    /// </summary>
+    public class ConnectionTests
+    {
+        internal static void UseAscomDevices(bool withFilterWheel)
+        {
+            Settings.Default.FocuserMode = "ASCOM";
+            Settings.Default.FocuserName = "Stub.Focuser";
+            Settings.Default.CameraMode = "ASCOM";
+            Settings.Default.CameraName = "Stub.Camera";
+            Settings.Default.FilterWheelMode = "ASCOM";
+            Settings.Default.FilterWheelName = "Stub.FilterWheel";
+            Settings.Default.connectFilterWheelOnConnectAllToolStripMenuItemChecked = withFilterWheel;
+            Settings.Default.autoStartOnConnect = false;
+            Settings.Default.OnlyFocusBetweenExposures = false;
+        }
+
+        internal static void ConnectAll()
+        {
+            Ui.Click(Ui.Main, "connectAllToolStripMenuItem");
+            Assert.True(Ui.Get(() => (bool)Ui.Call(Ui.Main, "Connected")));
+        }
+
+        internal static void DisconnectAll()
+        {
+            Ui.Click(Ui.Main, "disconnectAllToolStripMenuItem");
+            Assert.False(Ui.Get(() => (bool)Ui.Call(Ui.Main, "Connected")));
+        }
+
+        [Fact]
+        public void ConnectAllOpensTheDevicesAndTheGuideImageShows()
+        {
+            FocusLockMainForm main = Ui.Main;
+            UseAscomDevices(withFilterWheel: false);
+            ConnectAll();
+            Assert.Null(Ui.Field<object>(main, "myFilterWheel"));
+            Ui.WaitUntil(() => Ui.Get(() => Ui.Field<PictureBox>(main, "LastCameraImage").Image != null), "the guide image");
+            Assert.True(Ui.Get(() => Ui.Field<Button>(main, "SetupLock").Enabled));
+            DisconnectAll();
+
+            UseAscomDevices(withFilterWheel: true);
+            ConnectAll();
+            Assert.True(Ui.Get(() => Ui.Field<FilterWheelAccess.IFilterWheel>(main, "myFilterWheel").Connected));
+            DisconnectAll();
+        }
+
+        [Fact]
+        public void ConnectAllShowsWhichDeviceCouldNotConnect()
+        {
+            UseAscomDevices(withFilterWheel: false);
+            Settings.Default.FocuserName = "Missing.Focuser";
+            var click = Ui.BeginClick(Ui.Main, "connectAllToolStripMenuItem");
+            string message = Ui.Answer();
+            Ui.End(click);
+            Assert.Contains("unable to connect to your focuser", message);
+            Assert.Contains("Missing.Focuser", message);
+            Assert.False(Ui.Get(() => (bool)Ui.Call(Ui.Main, "Connected")));
+        }
+    }
+}

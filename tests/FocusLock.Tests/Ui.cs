@@ -1,0 +1,226 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using FocusLockUI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FocusLock.Tests
+{
+    /// <summary>
+    /// The main window, created directly behind the licence on its own UI thread as the tests'
+    /// one program, with helpers to click it, answer its message boxes and reach its members.
+    /// The test command points HOME at a fresh folder; guide frames are written there.
+    /// </summary>
+    internal static class Ui
+    {
+        internal static readonly string Home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+        internal static readonly string Repo = FindRepo();
+        internal static readonly string FramesFolder = Path.Combine(Home, "frames");
+        internal static readonly int[][,] Frames;
+        private static readonly object startLock = new object();
+        private static FocusLockMainForm main;
+
+        static Ui()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Home, "eventlog"));
+            Environment.SetEnvironmentVariable("FOCUSLOCK_STUB_FRAME_MS", "150");
+            Environment.SetEnvironmentVariable("FOCUSLOCK_STUB_FRAMES", FramesFolder);
+            Frames = TestFrames.Write(FramesFolder);
+        }
+
+        internal static FocusLockMainForm Main
+        {
+            get
+            {
+                lock (startLock)
+                {
+                    if (main == null)
+                    {
+                        var shown = new ManualResetEvent(false);
+                        var thread = new Thread(() =>
+                        {
+                            main = new FocusLockMainForm();
+                            main.Shown += (s, e) => shown.Set();
+                            Application.Run(main);
+                        }) { IsBackground = true, Name = "UI" };
+                        thread.SetApartmentState(ApartmentState.STA);
+                        thread.Start();
+                        Assert.True(shown.WaitOne(60000), "the main window did not open");
+                    }
+                    return main;
+                }
+            }
+        }
+
+        internal static void Do(Action action)
+        {
+            Main.Invoke(action);
+        }
+
+        internal static T Get<T>(Func<T> function)
+        {
+            return (T)Main.Invoke(function);
+        }
+
+        /// <summary>
+        /// Starts work on the UI thread without waiting, for work that opens a modal window.
+        /// </summary>
+        internal static IAsyncResult Begin(Action action)
+        {
+            return Main.BeginInvoke(action);
+        }
+
+        internal static void End(IAsyncResult work)
+        {
+            Assert.True(work.AsyncWaitHandle.WaitOne(60000), "the UI work did not finish");
+            Main.EndInvoke(work);
+        }
+
+        internal static void Click(object owner, string field)
+        {
+            Do(() => Field<ToolStripItem>(owner, field).PerformClick());
+        }
+
+        internal static IAsyncResult BeginClick(object owner, string field)
+        {
+            return Begin(() =>
+            {
+                object item = Field<object>(owner, field);
+                if (item is ToolStripItem) ((ToolStripItem)item).PerformClick();
+                else ((Button)item).PerformClick();
+            });
+        }
+
+        internal static void WaitUntil(Func<bool> condition, string what, int milliseconds = 20000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(clock.ElapsedMilliseconds < milliseconds, "timed out waiting for " + what);
+                Thread.Sleep(50);
+            }
+        }
+
+        internal static T WaitForForm<T>(Func<T, bool> match = null) where T : Form
+        {
+            T found = null;
+            WaitUntil(() => (found = Get(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (match == null || match(f))))) != null,
+                "a " + typeof(T).Name + " window");
+            return found;
+        }
+
+        /// <summary>
+        /// Waits for the next message box, answers it and returns its text.
+        /// </summary>
+        internal static string Answer(DialogResult result = DialogResult.OK)
+        {
+            Form box = WaitForForm<Form>(f => f.GetType().Name == "MessageBoxForm");
+            string text = Get(() => Field<string>(box, "msgbox_text"));
+            Do(() => box.DialogResult = result);
+            WaitUntil(() => Get(() => !box.Visible), "the message box to close");
+            return text;
+        }
+
+        internal static void Close(Form form, DialogResult result = DialogResult.Cancel)
+        {
+            Do(() => form.DialogResult = result);
+            Do(() => form.Close());
+        }
+
+        internal static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner as Type ?? owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                    return (T)field.GetValue(owner is Type ? null : owner);
+            }
+            throw new MissingFieldException(owner.ToString(), name);
+        }
+
+        internal static void SetField(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, value);
+        }
+
+        internal static object Call(object owner, string name, params object[] args)
+        {
+            Type type = owner as Type ?? owner.GetType();
+            MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
+                .First(m => m.Name == name && m.GetParameters().Length == args.Length);
+            try
+            {
+                return method.Invoke(owner is Type ? null : owner, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+        }
+
+        /// <summary>
+        /// Starts a stand-in server of stubs/ and waits until it listens.
+        /// </summary>
+        internal static Process StartServer(string script, params string[] args)
+        {
+            var start = new ProcessStartInfo("python3", Path.Combine(Repo, "stubs", script) + " " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            Process server = Process.Start(start);
+            Assert.Contains("listening", server.StandardOutput.ReadLine());
+            return server;
+        }
+
+        private static string FindRepo()
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "FocusLock.csproj")))
+                folder = Path.GetDirectoryName(folder.TrimEnd('/'));
+            return folder;
+        }
+    }
+
+    /// <summary>
+    /// Guide frames of a star whose shape changes from frame to frame, written as PGM files.
+    /// </summary>
+    internal static class TestFrames
+    {
+        internal static int[][,] Write(string folder)
+        {
+            Directory.CreateDirectory(folder);
+            var random = new Random(7);
+            var frames = new int[6][,];
+            for (int n = 0; n < frames.Length; n++)
+            {
+                double sx = 1.8 + 0.3 * n, sy = 2.2;
+                var frame = new int[40, 30];
+                var text = new System.Text.StringBuilder("P2\n40 30\n65535\n");
+                for (int y = 0; y < 30; y++)
+                {
+                    for (int x = 0; x < 40; x++)
+                    {
+                        double star = 30000 * Math.Exp(-((x - 20) * (x - 20) / (2 * sx * sx) + (y - 15) * (y - 15) / (2 * sy * sy)));
+                        frame[x, y] = (int)(1000 + random.Next(-40, 40) + star);
+                        text.Append(frame[x, y]).Append(x == 39 ? "\n" : " ");
+                    }
+                }
+                File.WriteAllText(Path.Combine(folder, "star" + n + ".pgm"), text.ToString());
+                frames[n] = frame;
+            }
+            return frames;
+        }
+
+        internal static bool IsOneOf(int[,] image)
+        {
+            return image != null && Ui.Frames.Any(f => f.GetLength(0) == image.GetLength(0) && f.GetLength(1) == image.GetLength(1) && f.Cast<int>().SequenceEqual(image.Cast<int>()));
+        }
+    }
+}
