@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using FocusLockUI;
 using FocusLockUI.Properties;
@@ -12,6 +13,7 @@ namespace FocusLock.Tests
     {
         internal static void UseAscomDevices(bool withFilterWheel)
         {
+            GC.KeepAlive(Ui.Main); // the window upgrades the settings as it opens
             Settings.Default.FocuserMode = "ASCOM";
             Settings.Default.FocuserName = "Stub.Focuser";
             Settings.Default.CameraMode = "ASCOM";

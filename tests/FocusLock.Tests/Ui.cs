@@ -110,8 +110,18 @@ namespace FocusLock.Tests
         internal static T WaitForForm<T>(Func<T, bool> match = null) where T : Form
         {
             T found = null;
-            WaitUntil(() => (found = Get(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (match == null || match(f))))) != null,
-                "a " + typeof(T).Name + " window");
+            WaitUntil(() =>
+            {
+                try
+                {
+                    found = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (match == null || match(f)));
+                }
+                catch (InvalidOperationException)
+                {
+                    found = null; // a window opened or closed meanwhile
+                }
+                return found != null;
+            }, "a " + typeof(T).Name + " window");
             return found;
         }
 
@@ -121,16 +131,16 @@ namespace FocusLock.Tests
         internal static string Answer(DialogResult result = DialogResult.OK)
         {
             Form box = WaitForForm<Form>(f => f.GetType().Name == "MessageBoxForm");
-            string text = Get(() => Field<string>(box, "msgbox_text"));
-            Do(() => box.DialogResult = result);
-            WaitUntil(() => Get(() => !box.Visible), "the message box to close");
+            string text = Field<string>(box, "msgbox_text");
+            box.Invoke(new MethodInvoker(() => box.DialogResult = result));
+            WaitUntil(() => !box.Visible, "the message box to close");
             return text;
         }
 
-        internal static void Close(Form form, DialogResult result = DialogResult.Cancel)
+        internal static void Close(Form form)
         {
-            Do(() => form.DialogResult = result);
-            Do(() => form.Close());
+            form.Invoke(new MethodInvoker(form.Close));
+            WaitUntil(() => !form.Visible, "the window to close");
         }
 
         internal static T Field<T>(object owner, string name)
