@@ -137,6 +137,23 @@ namespace FocusLock.Tests
             return text;
         }
 
+        /// <summary>
+        /// Answers every message box that opens until the work on the UI thread is done.
+        /// </summary>
+        internal static string[] AnswerAll(IAsyncResult work, DialogResult result)
+        {
+            var texts = new System.Collections.Generic.List<string>();
+            WaitUntil(() =>
+            {
+                Form box = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm");
+                if (box != null)
+                    texts.Add(Answer(result));
+                return work.IsCompleted;
+            }, "the UI work to finish");
+            End(work);
+            return texts.ToArray();
+        }
+
         internal static void Close(Form form)
         {
             form.Invoke(new MethodInvoker(form.Close));
@@ -199,33 +216,50 @@ namespace FocusLock.Tests
     }
 
     /// <summary>
-    /// Guide frames of a star whose shape changes from frame to frame, written as PGM files.
+    /// Guide frames of a star, written as PGM files: slightly longer across than high for 20
+    /// frames, then stretching further for 20, so the roundness the lock measures rises and falls.
     /// </summary>
     internal static class TestFrames
     {
         internal static int[][,] Write(string folder)
         {
+            var frames = new int[40][,];
+            for (int n = 0; n < frames.Length; n++)
+                frames[n] = Star(40, 30, n < 20 ? 2.4 : 2.4 + (n - 19) * 0.3, 2.0, 0);
+            Save(folder, frames);
+            return frames;
+        }
+
+        /// <summary>
+        /// A star with the given spreads along and across its major axis, turned by angle degrees.
+        /// </summary>
+        internal static int[,] Star(int width, int height, double major, double minor, double angle)
+        {
+            var random = new Random(width * 1000 + (int)(major * 100));
+            double c = Math.Cos(angle * Math.PI / 180), s = Math.Sin(angle * Math.PI / 180);
+            var frame = new int[width, height];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    double dx = x - width / 2, dy = y - height / 2;
+                    double u = dx * c + dy * s, v = -dx * s + dy * c;
+                    frame[x, y] = (int)(1000 + random.Next(-40, 40) + 30000 * Math.Exp(-(u * u / (2 * major * major) + v * v / (2 * minor * minor))));
+                }
+            return frame;
+        }
+
+        internal static void Save(string folder, params int[][,] frames)
+        {
             Directory.CreateDirectory(folder);
-            var random = new Random(7);
-            var frames = new int[6][,];
             for (int n = 0; n < frames.Length; n++)
             {
-                double sx = 1.8 + 0.3 * n, sy = 2.2;
-                var frame = new int[40, 30];
-                var text = new System.Text.StringBuilder("P2\n40 30\n65535\n");
-                for (int y = 0; y < 30; y++)
-                {
-                    for (int x = 0; x < 40; x++)
-                    {
-                        double star = 30000 * Math.Exp(-((x - 20) * (x - 20) / (2 * sx * sx) + (y - 15) * (y - 15) / (2 * sy * sy)));
-                        frame[x, y] = (int)(1000 + random.Next(-40, 40) + star);
-                        text.Append(frame[x, y]).Append(x == 39 ? "\n" : " ");
-                    }
-                }
-                File.WriteAllText(Path.Combine(folder, "star" + n + ".pgm"), text.ToString());
-                frames[n] = frame;
+                int width = frames[n].GetLength(0), height = frames[n].GetLength(1);
+                var text = new System.Text.StringBuilder("P2\n" + width + " " + height + "\n65535\n");
+                for (int y = 0; y < height; y++)
+                    for (int x = 0; x < width; x++)
+                        text.Append(frames[n][x, y]).Append(x == width - 1 ? "\n" : " ");
+                File.WriteAllText(Path.Combine(folder, "star" + n.ToString("00") + ".pgm"), text.ToString());
             }
-            return frames;
         }
 
         internal static bool IsOneOf(int[,] image)
