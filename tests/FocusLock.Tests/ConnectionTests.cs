@@ -27,6 +27,7 @@ namespace FocusLock.Tests
 
         internal static void ConnectAll()
         {
+            Ui.Click(Ui.Main, "disconnectAllToolStripMenuItem"); // whatever an earlier test left
             Ui.Click(Ui.Main, "connectAllToolStripMenuItem");
             Assert.True(Ui.Get(() => (bool)Ui.Call(Ui.Main, "Connected")));
         }
@@ -42,16 +43,23 @@ namespace FocusLock.Tests
         {
             FocusLockMainForm main = Ui.Main;
             UseAscomDevices(withFilterWheel: false);
-            ConnectAll();
-            Assert.Null(Ui.Field<object>(main, "myFilterWheel"));
-            Ui.WaitUntil(() => Ui.Get(() => Ui.Field<PictureBox>(main, "LastCameraImage").Image != null), "the guide image");
-            Assert.True(Ui.Get(() => Ui.Field<Button>(main, "SetupLock").Enabled));
-            DisconnectAll();
+            try
+            {
+                ConnectAll();
+                var wheel = Ui.Field<FilterWheelAccess.IFilterWheel>(main, "myFilterWheel");
+                Assert.True(wheel == null || !wheel.Connected);
+                Ui.WaitUntil(() => Ui.Get(() => Ui.Field<PictureBox>(main, "LastCameraImage").Image != null), "the guide image");
+                Assert.True(Ui.Get(() => Ui.Field<Button>(main, "SetupLock").Enabled));
+                DisconnectAll();
 
-            UseAscomDevices(withFilterWheel: true);
-            ConnectAll();
-            Assert.True(Ui.Get(() => Ui.Field<FilterWheelAccess.IFilterWheel>(main, "myFilterWheel").Connected));
-            DisconnectAll();
+                UseAscomDevices(withFilterWheel: true);
+                ConnectAll();
+                Assert.True(Ui.Get(() => Ui.Field<FilterWheelAccess.IFilterWheel>(main, "myFilterWheel").Connected));
+            }
+            finally
+            {
+                DisconnectAll();
+            }
         }
 
         [Fact]

@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using FilterWheelAccess;
+using GuideCameraAccess;
+using Xunit;
+
+namespace FocusLock.Tests
+{
+    /// <summary>
+    /// The PHD2 guide camera and the Sequence Generator Pro filter wheel against their stand-in
+    /// servers.
+    /// </summary>
+    public class ServerTests
+    {
+        [Fact]
+        public void Phd2GuideCameraRaisesImageReadyWithTheServedFrame()
+        {
+            GC.KeepAlive(Ui.Frames);
+            Process server = Ui.StartServer("phd2_server.py");
+            IGuideCamera camera = AccessGuideCamera.AccessGuideCameras(GuideCameras.PHD2, new[] { "" });
+            try
+            {
+                var ready = new ManualResetEvent(false);
+                int[,] image = null;
+                camera.ImageReady += (s, e) => { image = camera.Image; ready.Set(); };
+                camera.Connected = true;
+                Assert.True(ready.WaitOne(10000), "no ImageReady from PHD2");
+                Assert.True(TestFrames.IsOneOf(image), "the image is not a served frame");
+            }
+            finally
+            {
+                camera.Connected = false;
+                server.Kill();
+            }
+        }
+
+        [Fact]
+        public void SgpFilterWheelFollowsThePositionFileAndRefusesWhenDisconnected()
+        {
+            string positionFile = Path.Combine(Ui.Home, "sgp-position.txt");
+            File.WriteAllText(positionFile, "1");
+            Process server = Ui.StartServer("sgp_server.py", positionFile);
+            IFilterWheel wheel = AccessFilterWheel.AccessFilterWheels(FilterWheels.SGP, new string[0]);
+            try
+            {
+                wheel.Connected = true;
+                Assert.Equal(1, wheel.Position);
+                Assert.Equal("SGP 1", wheel.FilterName);
+                var changed = new AutoResetEvent(false);
+                wheel.FWChanged += (s, e) => changed.Set();
+                changed.WaitOne(3000);
+                File.WriteAllText(positionFile, "3");
+                Assert.True(changed.WaitOne(10000), "no FWChanged after the position changed");
+                Assert.Equal(3, wheel.Position);
+                wheel.Connected = false;
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+
+            server = Ui.StartServer("sgp_server.py", positionFile, "DISCONNECTED");
+            try
+            {
+                Exception refused = Assert.ThrowsAny<Exception>(() => wheel.Connected = true);
+                Assert.Contains("Is Sequence Generator Pro connected to the FilterWheel?", refused.Message);
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
+    }
+}
