@@ -67,6 +67,16 @@ namespace FocusLock.Tests
         }
 
         [Fact]
+        public void AboutShowsTheProgramsVersion()
+        {
+            Ui.Click(Ui.Main, "aboutToolStripMenuItem");
+            AboutBox about = Ui.WaitForForm<AboutBox>();
+            Assert.Equal("Version " + typeof(FocusLockMainForm).Assembly.GetName().Version, Ui.Get(() => Ui.Field<Label>(about, "VersionLabel").Text));
+            Ui.Do(() => Ui.Field<Button>(about, "OKButton").PerformClick());
+            Assert.True(about.IsDisposed);
+        }
+
+        [Fact]
         public void AnErrorShowsItsInnermostMessageAndIsLogged()
         {
             var error = new InvalidOperationException("outer failure", new TimeoutException("the camera did not answer"));

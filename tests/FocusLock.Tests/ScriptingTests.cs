@@ -84,6 +84,12 @@ namespace FocusLock.Tests
             Assert.NotEqual(first, new ClientIdentity("Camera", 1));
             Assert.Equal(0, new ClientIdentity(null, 0).GetHashCode());
             Assert.False(first.Equals("Focuser"));
+
+            // Instances of one program are numbered by start time, the oldest 0.
+            var self = System.Diagnostics.Process.GetCurrentProcess();
+            int sameName = System.Diagnostics.Process.GetProcessesByName(self.ProcessName).Length;
+            int number = InstanceMethods.GetProgramInstanceNumber(self.ProcessName, self.Id);
+            Assert.InRange(number, 0, sameName - 1);
         }
     }
 }
