@@ -366,7 +366,7 @@ namespace FocusLockUI
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "SettingsForm";
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "FocusLock Setup";
             this.LockParameters.ResumeLayout(false);
             this.Options.ResumeLayout(false);

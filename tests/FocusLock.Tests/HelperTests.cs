@@ -77,6 +77,14 @@ namespace FocusLock.Tests
         }
 
         [Fact]
+        public void HelpSaysSoWhenTheHelpFileIsMissing()
+        {
+            IAsyncResult click = Ui.BeginClick(Ui.Main, "helpToolStripMenuItem1");
+            Assert.Equal("Unable to load help files.", Ui.Answer());
+            Ui.End(click);
+        }
+
+        [Fact]
         public void AnErrorShowsItsInnermostMessageAndIsLogged()
         {
             var error = new InvalidOperationException("outer failure", new TimeoutException("the camera did not answer"));
