@@ -3,7 +3,6 @@
 // is valid, and no status it reports is a passing or an expired one. It holds only what FocusLock
 // calls, and nothing in it, or in a setting or a date, lets the licence check pass.
 using System;
-using System.Collections.Generic;
 
 namespace SoftActivate.Licensing
 {
@@ -30,10 +29,6 @@ namespace SoftActivate.Licensing
 
     public class LicenseTemplate
     {
-        private readonly List<string> dataFields = new List<string>();
-        private readonly List<string> validationFields = new List<string>();
-        private string publicKeyCertificate;
-
         public int CharactersPerGroup { get; set; }
         public int NumberOfGroups { get; set; }
         public int SignatureSize { get; set; }
@@ -41,31 +36,25 @@ namespace SoftActivate.Licensing
 
         public void SetPublicKeyCertificate(string certificate)
         {
-            publicKeyCertificate = certificate;
         }
 
         public void AddDataField(string name, LicenseKeyFieldType type, int size, int offset)
         {
-            dataFields.Add(name);
         }
 
         public void AddValidationField(string name, LicenseKeyFieldType type, int size, int offset)
         {
-            validationFields.Add(name);
         }
     }
 
     public class KeyValidator
     {
-        private readonly Dictionary<string, string> validationData = new Dictionary<string, string>();
-
         public KeyValidator(LicenseTemplate template, string licenseKey)
         {
         }
 
         public void SetValidationData(string fieldName, string value)
         {
-            validationData[fieldName] = value;
         }
 
         /// <summary>

@@ -171,11 +171,6 @@ namespace FocusLock.Tests
             throw new MissingFieldException(owner.ToString(), name);
         }
 
-        internal static void SetField(object owner, string name, object value)
-        {
-            owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, value);
-        }
-
         internal static object Call(object owner, string name, params object[] args)
         {
             Type type = owner as Type ?? owner.GetType();
