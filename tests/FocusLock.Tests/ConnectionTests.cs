@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using FocusLockUI;
 using FocusLockUI.Properties;
@@ -11,6 +12,11 @@ namespace FocusLock.Tests
     /// </summary>
     public class ConnectionTests
     {
+        public ConnectionTests()
+        {
+            Ui.UseTestFrames();
+        }
+
         internal static void UseAscomDevices(bool withFilterWheel)
         {
             GC.KeepAlive(Ui.Main); // the window upgrades the settings as it opens
@@ -27,15 +33,21 @@ namespace FocusLock.Tests
 
         internal static void ConnectAll()
         {
-            Ui.Click(Ui.Main, "disconnectAllToolStripMenuItem"); // whatever an earlier test left
+            DisconnectAll(); // whatever an earlier test left
             Ui.Click(Ui.Main, "connectAllToolStripMenuItem");
             Assert.True(Ui.Get(() => (bool)Ui.Call(Ui.Main, "Connected")));
         }
 
+        /// <summary>
+        /// Disconnect All, then the polling of the devices it let go is stopped: Connect All
+        /// builds new ones each time.
+        /// </summary>
         internal static void DisconnectAll()
         {
+            object[] devices = Ui.Get(() => new[] { "myCamera", "myFilterWheel", "myMainCamera" }.Select(name => Ui.Field<object>(Ui.Main, name)).ToArray());
             Ui.Click(Ui.Main, "disconnectAllToolStripMenuItem");
             Assert.False(Ui.Get(() => (bool)Ui.Call(Ui.Main, "Connected")));
+            Ui.StopPolling(devices);
         }
 
         [Fact]
@@ -66,6 +78,7 @@ namespace FocusLock.Tests
         public void ConnectAllShowsWhichDeviceCouldNotConnect()
         {
             UseAscomDevices(withFilterWheel: false);
+            DisconnectAll();
             Settings.Default.FocuserName = "Missing.Focuser";
             var click = Ui.BeginClick(Ui.Main, "connectAllToolStripMenuItem");
             string message = Ui.Answer();

@@ -14,6 +14,11 @@ namespace FocusLock.Tests
     /// </summary>
     public class DeviceTests
     {
+        public DeviceTests()
+        {
+            Ui.UseTestFrames();
+        }
+
         [Fact]
         public void AscomFocuserWithBacklashOvershootsAndComesBackToTheTarget()
         {
@@ -69,6 +74,7 @@ namespace FocusLock.Tests
         {
             IFilterWheel wheel = AccessFilterWheel.AccessFilterWheels((FilterWheels)Enum.Parse(typeof(FilterWheels), mode), new[] { "Stub.FilterWheel" });
             wheel.Connected = true;
+            short start = -1;
             try
             {
                 Assert.Equal(new[] { "L", "R", "G", "B", "Ha" }, wheel.Names);
@@ -76,14 +82,18 @@ namespace FocusLock.Tests
                 wheel.FWChanged += (s, e) => changed.Set();
                 changed.WaitOne(2000);
                 changed.Reset();
-                short target = (short)((wheel.Position + 2) % 5);
+                start = wheel.Position;
+                short target = (short)((start + 2) % 5);
                 wheel.Position = target;
                 Assert.True(changed.WaitOne(5000), "no FWChanged after the move");
                 Assert.Equal(wheel.Names[target], wheel.FilterName);
             }
             finally
             {
+                if (start >= 0)
+                    wheel.Position = start; // the wheel is one per stand-in: later tests find it where it was
                 wheel.Connected = false;
+                Ui.StopPolling(wheel);
             }
         }
 
@@ -92,7 +102,6 @@ namespace FocusLock.Tests
         [InlineData("MaxIm")]
         public void GuideCameraRaisesImageReadyWithTheFrame(string mode)
         {
-            Assert.NotEmpty(Ui.Frames);
             IGuideCamera camera = AccessGuideCamera.AccessGuideCameras((GuideCameras)Enum.Parse(typeof(GuideCameras), mode), new[] { "Stub.Camera" });
             var ready = new ManualResetEvent(false);
             int[,] image = null;
@@ -106,6 +115,7 @@ namespace FocusLock.Tests
             finally
             {
                 camera.Connected = false;
+                Ui.StopPolling(camera);
             }
         }
 
@@ -119,13 +129,22 @@ namespace FocusLock.Tests
                 guider.Connected = true;
             IMainCamera camera = AccessMainCamera.AccessMainCameras((MainCameras)Enum.Parse(typeof(MainCameras), mode), new string[0]);
             camera.Connected = true;
-            camera.ExposureTime = 1;
-            Assert.True(camera.Connected);
-            Ui.WaitUntil(() => camera.Imaging, "the main camera to expose", 5000);
-            Assert.False(camera.AbleToImage);
-            Ui.WaitUntil(() => !camera.Imaging, "the exposure to end", 5000);
-            Assert.True(camera.AbleToImage);
-            camera.Connected = false;
+            try
+            {
+                camera.ExposureTime = 1;
+                Assert.True(camera.Connected);
+                Ui.WaitUntil(() => camera.Imaging, "the main camera to expose", 5000);
+                Assert.False(camera.AbleToImage);
+                Ui.WaitUntil(() => !camera.Imaging, "the exposure to end", 5000);
+                Assert.True(camera.AbleToImage);
+            }
+            finally
+            {
+                camera.Connected = false;
+                if (guider != null)
+                    guider.Connected = false;
+                Ui.StopPolling(camera, guider);
+            }
         }
     }
 }

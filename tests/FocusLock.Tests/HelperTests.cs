@@ -61,7 +61,7 @@ namespace FocusLock.Tests
             }
             finally
             {
-                server.Kill();
+                Ui.StopServer(server);
                 Settings.Default.UpdateAddress = oldAddress;
             }
         }
@@ -108,6 +108,7 @@ namespace FocusLock.Tests
             IFilterWheel wheel = AccessFilterWheel.AccessFilterWheels(FilterWheels.SGP, new string[0]);
             Exception refused = Assert.ThrowsAny<Exception>(() => ConnectionHandler.ConnectFilterWheel(ref wheel));
             Assert.Contains("Sequence Generator Pro", refused.Message);
+            Ui.StopPolling(wheel);
         }
 
         [Fact]

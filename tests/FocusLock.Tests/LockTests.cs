@@ -14,6 +14,11 @@ namespace FocusLock.Tests
     /// </summary>
     public class LockTests
     {
+        public LockTests()
+        {
+            Ui.UseTestFrames();
+        }
+
         private static IFocuser Focuser
         {
             get { return Ui.Field<IFocuser>(Ui.Main, "myFocuser"); }

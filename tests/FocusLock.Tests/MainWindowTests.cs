@@ -18,6 +18,11 @@ namespace FocusLock.Tests
     /// </summary>
     public class MainWindowTests
     {
+        public MainWindowTests()
+        {
+            Ui.UseTestFrames();
+        }
+
         private static T Get<T>(string field)
         {
             return Ui.Get(() => Ui.Field<T>(Ui.Main, field));
@@ -185,7 +190,7 @@ namespace FocusLock.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("FOCUSLOCK_STUB_FRAMES", Ui.FramesFolder);
+                Ui.UseTestFrames();
                 Settings.Default.IgnoreLargeImages = false;
                 Settings.Default.NightMode = false;
                 Settings.Default.ImageGain = 0;
@@ -209,7 +214,7 @@ namespace FocusLock.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("FOCUSLOCK_STUB_FRAMES", Ui.FramesFolder);
+                Ui.UseTestFrames();
                 ConnectionTests.DisconnectAll();
                 LockTests.Calibration(0, 0);
             }
@@ -282,8 +287,10 @@ namespace FocusLock.Tests
                 Assert.Equal("Disconnect", Ui.Get(() => button("Connect" + device + "Button").Text));
                 Assert.Equal(Color.Green, Ui.Get(() => Ui.Field<Panel>(window, device + "Status").BackColor));
             }
+            object wheel = Ui.Field<object>(window, "myFilterWheel");
             Ui.Do(() => button("ConnectFilterWheelButton").PerformClick());
             Assert.Equal("Connect", Ui.Get(() => button("ConnectFilterWheelButton").Text));
+            Ui.StopPolling(wheel);
 
             // Changing a mode while its device is connected is refused.
             Ui.Begin(() => Ui.Field<ComboBox>(window, "FocuserModes").SelectedItem = "TheSkyX");

@@ -15,6 +15,11 @@ namespace FocusLock.Tests
     /// </summary>
     public class PlotAndProfileTests
     {
+        public PlotAndProfileTests()
+        {
+            Ui.UseTestFrames();
+        }
+
         internal static SharpLockLibrary Library
         {
             get { return Ui.Field<SharpLockLibrary>(typeof(FocusLockMainForm), "sharpLockLibrary"); }

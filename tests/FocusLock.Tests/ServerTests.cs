@@ -14,10 +14,14 @@ namespace FocusLock.Tests
     /// </summary>
     public class ServerTests
     {
+        public ServerTests()
+        {
+            Ui.UseTestFrames();
+        }
+
         [Fact]
         public void Phd2GuideCameraRaisesImageReadyWithTheServedFrame()
         {
-            GC.KeepAlive(Ui.Frames);
             Process server = Ui.StartServer("phd2_server.py");
             IGuideCamera camera = AccessGuideCamera.AccessGuideCameras(GuideCameras.PHD2, new[] { "" });
             try
@@ -32,7 +36,8 @@ namespace FocusLock.Tests
             finally
             {
                 camera.Connected = false;
-                server.Kill();
+                Ui.StopPolling(camera);
+                Ui.StopServer(server);
             }
         }
 
@@ -58,8 +63,7 @@ namespace FocusLock.Tests
             }
             finally
             {
-                server.Kill();
-                server.WaitForExit();
+                Ui.StopServer(server);
             }
 
             server = Ui.StartServer("sgp_server.py", positionFile, "DISCONNECTED");
@@ -70,8 +74,8 @@ namespace FocusLock.Tests
             }
             finally
             {
-                server.Kill();
-                server.WaitForExit();
+                Ui.StopPolling(wheel);
+                Ui.StopServer(server);
             }
         }
     }

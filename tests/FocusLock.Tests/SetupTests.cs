@@ -12,6 +12,11 @@ namespace FocusLock.Tests
     /// </summary>
     public class SetupTests
     {
+        public SetupTests()
+        {
+            Ui.UseTestFrames();
+        }
+
         private static SettingsForm OpenSetup(out IAsyncResult click)
         {
             click = Ui.BeginClick(Ui.Main, "SetupLock");

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using FocusLockUI;
@@ -29,9 +30,34 @@ namespace FocusLock.Tests
         static Ui()
         {
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Home, "eventlog"));
+            Frames = TestFrames.Write(FramesFolder);
+            // Mono's X11 driver posts a message loop's quit without a main form to the thread
+            // that started the driver. The tests run the program's Main on a thread beside the
+            // main window, so the driver is started on a thread that runs no message loop.
+            var driver = new Thread(() => RuntimeHelpers.RunClassConstructor(typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").TypeHandle));
+            driver.Start();
+            driver.Join();
+        }
+
+        /// <summary>
+        /// Points the stand-in cameras at the test frames, one every 150 ms. Each test class that
+        /// reads guide frames calls it as it starts, so none leans on another having run first.
+        /// </summary>
+        internal static void UseTestFrames()
+        {
             Environment.SetEnvironmentVariable("FOCUSLOCK_STUB_FRAME_MS", "150");
             Environment.SetEnvironmentVariable("FOCUSLOCK_STUB_FRAMES", FramesFolder);
-            Frames = TestFrames.Write(FramesFolder);
+        }
+
+        /// <summary>
+        /// Stops the polling timer that a filter wheel or camera back-end starts as it is built
+        /// and keeps running after it is disconnected, so a device that a test is done with
+        /// no longer takes the thread pool's time from the tests after it.
+        /// </summary>
+        internal static void StopPolling(params object[] devices)
+        {
+            foreach (object device in devices.Where(d => d != null))
+                Field<System.Timers.Timer>(device, "UpdateTimer").Stop();
         }
 
         internal static FocusLockMainForm Main
@@ -199,6 +225,12 @@ namespace FocusLock.Tests
             Process server = Process.Start(start);
             Assert.Contains("listening", server.StandardOutput.ReadLine());
             return server;
+        }
+
+        internal static void StopServer(Process server)
+        {
+            server.Kill();
+            server.WaitForExit();
         }
 
         private static string FindRepo()
