@@ -27,7 +27,11 @@ namespace FilterWheelAccess
         void checkForFWChange(object source, ElapsedEventArgs e)
         {
             // Each tick with connectedToSGP true costs one status request plus up to three
-            // position requests, each able to wait the full two-second timeout.
+            // position requests, each able to wait the full two-second timeout. A tick that finds
+            // the one before it still waiting returns at once, so the requests never pile up on
+            // the thread pool.
+            if (System.Threading.Interlocked.Exchange(ref polling, 1) == 1)
+                return;
             if (connectedToSGP)
             {
                 if (isConnected())
@@ -43,9 +47,11 @@ namespace FilterWheelAccess
                     catch { connectedToSGP = false; }
                 }
             }
+            polling = 0;
         }
         public event FilterWheelChanged FWChanged;
 		private bool connectedToSGP;
+		private int polling;
 		private string[] fakenames = new string[32];
 
 		public void OnChanged(EventArgs e)

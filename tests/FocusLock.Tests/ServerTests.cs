@@ -56,7 +56,9 @@ namespace FocusLock.Tests
                 var changed = new AutoResetEvent(false);
                 wheel.FWChanged += (s, e) => changed.Set();
                 changed.WaitOne(3000);
-                File.WriteAllText(positionFile, "3");
+                // Replaced whole, so the server that reads it on every request never finds it empty.
+                File.WriteAllText(positionFile + ".new", "3");
+                File.Replace(positionFile + ".new", positionFile, null);
                 Assert.True(changed.WaitOne(10000), "no FWChanged after the position changed");
                 Assert.Equal(3, wheel.Position);
                 wheel.Connected = false;
