@@ -235,7 +235,7 @@ namespace FocusLock.Tests
 
         private static string FindRepo()
         {
-            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string folder = Path.GetDirectoryName(typeof(Ui).Assembly.Location);
             while (!File.Exists(Path.Combine(folder, "FocusLock.csproj")))
                 folder = Path.GetDirectoryName(folder.TrimEnd('/'));
             return folder;
