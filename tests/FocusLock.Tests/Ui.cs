@@ -133,6 +133,10 @@ namespace FocusLock.Tests
             }
         }
 
+        /// <summary>
+        /// Waits for a visible window of the type, the newest where there are several: of modal
+        /// windows opened one inside another, only the innermost can close.
+        /// </summary>
         internal static T WaitForForm<T>(Func<T, bool> match = null) where T : Form
         {
             T found = null;
@@ -140,7 +144,7 @@ namespace FocusLock.Tests
             {
                 try
                 {
-                    found = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (match == null || match(f)));
+                    found = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && (match == null || match(f)));
                 }
                 catch (InvalidOperationException)
                 {
