@@ -37,6 +37,11 @@ namespace FocusLock.Tests
             var driver = new Thread(() => RuntimeHelpers.RunClassConstructor(typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").TypeHandle));
             driver.Start();
             driver.Join();
+            // The test host keeps two thread-pool threads waiting (its message loop and the running
+            // test), which the program alone does not; Mono's web requests wait on the pool too.
+            int workers, ports;
+            ThreadPool.GetMinThreads(out workers, out ports);
+            ThreadPool.SetMinThreads(workers + 2, ports);
         }
 
         /// <summary>
@@ -133,10 +138,6 @@ namespace FocusLock.Tests
             }
         }
 
-        /// <summary>
-        /// Waits for a visible window of the type, the newest where there are several: of modal
-        /// windows opened one inside another, only the innermost can close.
-        /// </summary>
         internal static T WaitForForm<T>(Func<T, bool> match = null) where T : Form
         {
             T found = null;
@@ -144,7 +145,7 @@ namespace FocusLock.Tests
             {
                 try
                 {
-                    found = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && (match == null || match(f)));
+                    found = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (match == null || match(f)));
                 }
                 catch (InvalidOperationException)
                 {
