@@ -1114,7 +1114,10 @@ namespace FocusLockUI
         {
             try
             {
-                LastCameraImage.Image = createImage(data.myLastImage, data.MaxVal, data.MinVal);
+                // The image arrives on the camera's thread, so the picture box takes it on the UI
+                // thread: a picture box changed from two threads breaks its painting under Mono.
+                Image image = createImage(data.myLastImage, data.MaxVal, data.MinVal);
+                InvokerBtn.BeginInvoke(new MethodInvoker(delegate { LastCameraImage.Image = image; }));
             }
             catch (Exception e)
             {
