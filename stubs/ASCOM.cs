@@ -123,6 +123,10 @@ namespace ASCOM.DriverAccess
         {
             get { AscomDriver.CheckConnected(connected); return (string[])names.Clone(); }
         }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class Camera

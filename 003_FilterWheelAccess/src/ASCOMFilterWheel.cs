@@ -52,10 +52,11 @@ namespace FilterWheelAccess
             set
             {
                 // Setting true always replaces the driver object, even if one is already
-                // connected.
+                // connected; the one before is released first.
                 if (value == true)
                 {
                     try {
+                        if (myASCOMFilterWheel != null) myASCOMFilterWheel.Dispose();
                         myASCOMFilterWheel = new ASCOM.DriverAccess.FilterWheel(Settings.Default.FilterWheelName);
                         myASCOMFilterWheel.Connected = true;
                     }
@@ -71,6 +72,7 @@ namespace FilterWheelAccess
                         myASCOMFilterWheel = null;
                     }
                 }
+                UpdateTimer.Enabled = value;
             }
         }
         public short Position        

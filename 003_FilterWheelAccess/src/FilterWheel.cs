@@ -16,6 +16,10 @@ namespace FilterWheelAccess
 		/// </summary>
 		protected short myFilterWheelLastPosition = -1;
 
+		/// <summary>
+		/// Each wheel's Connected setter stops the timer on disconnect and starts it again on
+		/// connect.
+		/// </summary>
 		protected FilterWheel()
 		{
 			UpdateTimer.Interval = 50;

@@ -43,6 +43,7 @@ namespace FilterWheelAccess
 							new MaxIm.CCDCamera();
 					MaxImConnection.MaxImConnection.MaxImConnectionAccess.LinkEnabled = true;
 				}
+				UpdateTimer.Enabled = value;
 			}
 		}
 		public short Position

@@ -83,6 +83,7 @@ namespace FilterWheelAccess
 				}
 				else
 					connectedToSGP = false;
+				UpdateTimer.Enabled = value;
 			}
 		}
 

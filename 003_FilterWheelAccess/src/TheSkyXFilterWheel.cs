@@ -52,6 +52,7 @@ namespace FilterWheelAccess
 				}
 				else
 					TheSkyXConnection.TSXConnection.filtConnected = false;
+				UpdateTimer.Enabled = value;
 			}
 		}
 		public short Position

@@ -177,9 +177,17 @@ namespace FocuserAccess
                         this.myASCOMFocuser.Link = true;
                     }
                 }
-                else if ((this.myASCOMFocuser != null) && this.myASCOMFocuser.Connected)
+                else if (this.IsConnected())
                 {
-                    this.myASCOMFocuser.Connected = false;
+                    if (this.myASCOMFocuser.InterfaceVersion > 1)
+                    {
+                        this.myASCOMFocuser.Connected = false;
+                    }
+                    else
+                    {
+                        this.myASCOMFocuser.Link = false;
+                    }
+                    this.myASCOMFocuser.Dispose();
                     this.myASCOMFocuser = null;
                 }
             }

@@ -85,31 +85,19 @@ namespace FocuserAccess
             int delta = (pos - cur) / microns;
             delta = (delta / microns) * microns; // eliminate error
 
-            // out-of-bounds check
-            if ((cur + delta) > max) delta = (max/microns) - pos;
-            if ((cur + delta) < min) delta = (min/microns)- pos;
+            // out-of-bounds check, with delta scaled back up to the units of cur and the limits
+            if ((cur + delta * microns) > max) delta = (max - cur) / microns;
+            if ((cur + delta * microns) < min) delta = (min - cur) / microns;
             
             // Negative moves go in and others move out. A zero delta still calls focMoveOut(0).
-            // Errors from TheSkyX are swallowed, so a failed move is silent.
+            // Errors from TheSkyX reach the caller.
             if (delta < 0)
             {
-                try
-                {
-                    STheSkyXConn.TSXConnection.TSXHardwareConnection.focMoveIn(Math.Abs(delta));
-                }
-                catch
-                {
-                }
+                STheSkyXConn.TSXConnection.TSXHardwareConnection.focMoveIn(Math.Abs(delta));
             }
             else
             {
-                try
-                {
-                    STheSkyXConn.TSXConnection.TSXHardwareConnection.focMoveOut(Math.Abs(delta));
-                }
-                catch
-                {
-                }
+                STheSkyXConn.TSXConnection.TSXHardwareConnection.focMoveOut(Math.Abs(delta));
             }
         }
 

@@ -19,6 +19,11 @@ namespace GuideCameraAccess
         /// delivered.
         /// </summary>
         private string LastExpStartTime = "NONE";
+        /// <summary>
+        /// Whether the last tick found an image ready, so a ready image is not taken for a new one
+        /// when the start time cannot be read.
+        /// </summary>
+        private bool imageStillReady;
 
         // Interface definitions
         public event ImageReadyEvent ImageReady;
@@ -68,6 +73,7 @@ namespace GuideCameraAccess
                 // If no ProgID is saved, myASCOMCamera stays null and this line throws.
                 myASCOMCamera.Connected = value;
                 if (!value) ImageReady = null;
+                UpdateTimer.Enabled = value;
 
             }
         }
@@ -91,7 +97,8 @@ namespace GuideCameraAccess
 
         private void UpdateCameraStatus(object source, ElapsedEventArgs e)
         {
-            if (isConnected())
+            // A tick that finds the one before it still reading the image leaves it to that one.
+            if (isConnected() && System.Threading.Monitor.TryEnter(UpdateTimer))
             {
                 try
                 {
@@ -101,14 +108,14 @@ namespace GuideCameraAccess
                         try
                         {
                             // Some drivers throw here; the current time is then used so each ready
-                            // image still counts as new.
+                            // image still counts as new, once while it stays ready.
                             tempExpoTime = myASCOMCamera.LastExposureStartTime;
                         }
                         catch
                         {
                             // A fallback stamp to the second can make two images within the same
                             // second look alike, and the second is skipped.
-                            tempExpoTime = DateTime.Now.ToString();
+                            tempExpoTime = imageStillReady ? LastExpStartTime : DateTime.Now.ToString();
                         }
                         // Determine if this is a new image or not
                         // ASCOM is supplying an image when not being instructed to do so, hence condition to check if new image before triggering the following code.
@@ -121,12 +128,18 @@ namespace GuideCameraAccess
                             LastExpStartTime = tempExpoTime;
                             NewImageReady(EventArgs.Empty);
                         }
+                        imageStillReady = true;
                     }
+                    else imageStillReady = false;
                 }
                 catch
                 {
                     // The rethrow runs on the timer thread, so the caller's thread never sees it.
                     throw;
+                }
+                finally
+                {
+                    System.Threading.Monitor.Exit(UpdateTimer);
                 }
             }
         }

@@ -17,7 +17,8 @@ namespace GuideCameraAccess
         // constructors
         protected Camera()
         {
-            // A 50 ms polling period shared by every derived camera that hooks Elapsed.
+            // A 50 ms polling period shared by every derived camera that hooks Elapsed. Those
+            // cameras stop the timer on disconnect and start it again on connect.
             UpdateTimer.Interval = 50;
             UpdateTimer.Enabled = true;
             UpdateTimer.Start();

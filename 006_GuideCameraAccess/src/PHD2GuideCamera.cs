@@ -38,16 +38,23 @@ namespace GuideCameraAccess
             }
             set
             {
-                if (!value)
+                // The setter and the timer ticks take turns, so no tick opens a link alongside
+                // the one being stopped.
+                lock (UpdateTimer)
                 {
-                    // We are disconnecting so clear the phd link.
-                    phdLink = null;
-                    // Dropping all subscribers on disconnect means a caller must resubscribe to
-                    // ImageReady after reconnecting.
-                    if (!value) ImageReady = null;
+                    if (!value)
+                    {
+                        // We are disconnecting so stop and clear the phd link.
+                        if (phdLink != null) phdLink.Listening = false;
+                        phdLink = null;
+                        // Dropping all subscribers on disconnect means a caller must resubscribe to
+                        // ImageReady after reconnecting.
+                        if (!value) ImageReady = null;
+                    }
+                    // Only the flag is stored; the socket is opened lazily by the next timer tick.
+                    connected = value;
+                    UpdateTimer.Enabled = value;
                 }
-                // Only the flag is stored; the socket is opened lazily by the next timer tick.
-                connected = value;
             }
         }
 
@@ -78,27 +85,31 @@ namespace GuideCameraAccess
         // Function that updates the camera connection status and requests a new image from the connection status flags.
         private void UpdateCameraStatus(object source, System.Timers.ElapsedEventArgs e)
         {
-            if (isConnected())
+            // One tick at a time, so overlapping ticks open no second link.
+            lock (UpdateTimer)
             {
-                // Listen and wait for an incoming image if we are not listening yet.
-                if (phdLink == null)
+                if (isConnected())
                 {
-                    phdLink = new PHDLink();
-                    phdLink.ImageReady += new PHDLink.GuideImageReadyEvent(SendImage);
-                }
-                if (phdLink.Listening == false)
-                {
-                    try
+                    // Listen and wait for an incoming image if we are not listening yet.
+                    if (phdLink == null)
                     {
-                        // Setting this opens the socket to PHD2 and starts the listener thread; a
-                        // connection failure throws.
-                        phdLink.Listening = true;
+                        phdLink = new PHDLink();
+                        phdLink.ImageReady += new PHDLink.GuideImageReadyEvent(SendImage);
                     }
-                    catch
+                    if (phdLink.Listening == false)
                     {
-                        // On failure the link is discarded, so the next tick builds a fresh one
-                        // and retries.
-                        phdLink = null;
+                        try
+                        {
+                            // Setting this opens the socket to PHD2 and starts the listener thread; a
+                            // connection failure throws.
+                            phdLink.Listening = true;
+                        }
+                        catch
+                        {
+                            // On failure the link is discarded, so the next tick builds a fresh one
+                            // and retries.
+                            phdLink = null;
+                        }
                     }
                 }
             }

@@ -98,8 +98,9 @@ namespace GuideCameraAccess
             catch
             {
                 isConnected = false;
-                // The exception is rethrown after the flag is reset, so callers see the failure
-                // and not a false return.
+                Client.Close();
+                // The exception is rethrown after the flag is reset and the socket closed, so
+                // callers see the failure and not a false return.
                 throw;
             }
             return isConnected;

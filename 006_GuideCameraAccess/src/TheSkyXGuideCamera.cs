@@ -41,22 +41,27 @@ namespace GuideCameraAccess
             set
             {
                 connected = value;
+                UpdateTimer.Enabled = value;
                 // Dropping all subscribers on disconnect means a caller must resubscribe after
                 // reconnecting.
                 if (!value) ImageReady = null;
 
                 // Perform a reattach attempt when we disconnect so we don't hold onto the image file lock.
-                try
+                // The lock keeps a timer tick from reading the image object while it is replaced.
+                lock (lockObj)
                 {
-                    // This runs on both connect and disconnect, so the autoguider image object is
-                    // recreated either way.
-                    TSXConnection.TSXGuideImage = (ccdsoftImage)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("7E27BA6D-4521-4593-929A-AB2E0089E1F3")));
-                    TSXConnection.TSXGuideImage.AttachToActiveAutoguider();
-                }
-                catch
-                {
-                    //the image may be open somewhere else through tools like cartes
-                    //just let it slide if we can't connect now.
+                    try
+                    {
+                        // This runs on both connect and disconnect, so the autoguider image object is
+                        // recreated either way.
+                        TSXConnection.TSXGuideImage = (ccdsoftImage)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("7E27BA6D-4521-4593-929A-AB2E0089E1F3")));
+                        TSXConnection.TSXGuideImage.AttachToActiveAutoguider();
+                    }
+                    catch
+                    {
+                        //the image may be open somewhere else through tools like cartes
+                        //just let it slide if we can't connect now.
+                    }
                 }
             }
         }

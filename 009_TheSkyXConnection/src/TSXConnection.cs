@@ -72,9 +72,7 @@ namespace TheSkyXConnection {
             int[,] betteroar = new int[Xsize, Ysize];
             int k = 0;
             for (int i = 0; i < Xsize * Ysize; i++) {
-                // The i > 1 guard only matters when Xsize is 1, where index 1 would then stay in
-                // row 0 and the last row would go past Ysize.
-                if (i > 1 && i % Xsize == 0) {
+                if (i > 0 && i % Xsize == 0) {
                     k++;
                 }
                 betteroar[(i % Xsize), k] = (int)oar.GetValue(i);

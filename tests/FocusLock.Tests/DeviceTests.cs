@@ -59,6 +59,14 @@ namespace FocusLock.Tests
                 Ui.WaitUntil(() => focuser.Position == target, "the TheSkyX focuser to reach " + target);
                 focuser.Move(target - 3000);
                 Ui.WaitUntil(() => focuser.Position == target - 3000, "the TheSkyX focuser to come back");
+
+                // Near the top, a move past the maximum stops at it.
+                focuser.Move(focuser.MaxStep - 500);
+                Ui.WaitUntil(() => focuser.Position == focuser.MaxStep - 500, "the TheSkyX focuser to near its maximum");
+                focuser.Move(focuser.MaxStep + 20000);
+                Ui.WaitUntil(() => focuser.Position == focuser.MaxStep, "the TheSkyX focuser to stop at its maximum");
+                focuser.Move(target - 3000);
+                Ui.WaitUntil(() => focuser.Position == target - 3000, "the TheSkyX focuser to come back");
             }
             finally
             {
@@ -131,6 +139,8 @@ namespace FocusLock.Tests
             camera.Connected = true;
             try
             {
+                camera.ExposureTime = 0.5;
+                Assert.Equal(0.5, camera.ExposureTime);
                 camera.ExposureTime = 1;
                 Assert.True(camera.Connected);
                 Ui.WaitUntil(() => camera.Imaging, "the main camera to expose", 5000);

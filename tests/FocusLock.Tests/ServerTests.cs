@@ -32,6 +32,11 @@ namespace FocusLock.Tests
                 camera.Connected = true;
                 Assert.True(ready.WaitOne(10000), "no ImageReady from PHD2");
                 Assert.True(TestFrames.IsOneOf(image), "the image is not a served frame");
+
+                // Disconnecting stops the link's listening and closes its socket.
+                object link = Ui.Field<object>(camera, "phdLink");
+                camera.Connected = false;
+                Assert.False((bool)link.GetType().GetProperty("Listening", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(link));
             }
             finally
             {

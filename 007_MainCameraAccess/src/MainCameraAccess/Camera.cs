@@ -15,6 +15,7 @@ namespace MainCameraAccess
         /// </summary>
         protected Camera()
         {
+            // TheSkyXMainCamera stops the timer on disconnect and starts it again on connect.
             UpdateTimer.Interval = 50;
             UpdateTimer.Enabled = true;
             UpdateTimer.Start();

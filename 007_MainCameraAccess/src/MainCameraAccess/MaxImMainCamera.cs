@@ -105,7 +105,7 @@ namespace MainCameraAccess
             }
             set
             {
-                MaxImConnection.MaxImConnection.MaxImMainCameraConnectionAccess.ExposureTime = Convert.ToInt16(value);
+                MaxImConnection.MaxImConnection.MaxImMainCameraConnectionAccess.ExposureTime = value;
             }
 
         }

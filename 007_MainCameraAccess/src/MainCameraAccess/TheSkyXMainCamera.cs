@@ -66,6 +66,7 @@ namespace MainCameraAccess
                 // like a function.
 
                 connected = value;
+                UpdateTimer.Enabled = value;
 
                 // Since the TheSkyX_Main_Image is called in MainCameraConnection
                 // we have to have this here so it gets it right.
@@ -82,6 +83,8 @@ namespace MainCameraAccess
                   // Attaching fails until a camera is chosen in TheSkyX. The error is swallowed,
                   // so a failed attach shows up later as exceptions in the polling handler.
                   TSXConnection.TSXMainImage.AttachToActiveImager();
+                  // The image already open is not a new one.
+                  myLastJD = TSXConnection.TSXMainImage.JulianDay;
                 }
                 catch
                 { }
@@ -248,12 +251,13 @@ namespace MainCameraAccess
                         try
                         {
                             // Save the current julian time for checking if up update the next time we run
-                            // this routine.
-                            myLastJD = TSXConnection.TSXMainImage.JulianDay;
+                            // this routine, once the image has been read.
+                            double imageJD = TSXConnection.TSXMainImage.JulianDay;
 
                             // Width and height are passed along with the data so the flat line
                             // array can be reshaped into two dimensions.
                             LastImageArray = TSXConnection.LineArrayToImageArray((Array)TSXConnection.TSXMainImage.DataArray, TSXConnection.TSXMainImage.WidthInPixels, TSXConnection.TSXMainImage.HeightInPixels);
+                            myLastJD = imageJD;
 
                             NewImageReady(EventArgs.Empty);
                         }
