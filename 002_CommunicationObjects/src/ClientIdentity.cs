@@ -23,7 +23,7 @@ namespace CommunicationObjects
             if (ClientName == null && ClientInstanceNumber == 0)
                 return 0;
             else
-                return (ClientName.GetHashCode() + ClientInstanceNumber.GetHashCode()).GetHashCode();
+                return ((ClientName ?? string.Empty).GetHashCode() + ClientInstanceNumber.GetHashCode()).GetHashCode();
         }
 
         public override bool Equals(object obj)

@@ -75,7 +75,7 @@ namespace CommunicationObjects
                     // name contain "FocusLock", ignoring case.
                     try
                     {
-                        byte[] token = System.Reflection.Assembly.LoadFile(p.MainModule.FileName).GetName().GetPublicKeyToken();
+                        byte[] token = System.Reflection.AssemblyName.GetAssemblyName(p.MainModule.FileName).GetPublicKeyToken();
                         // Token bytes become two-digit lowercase hex, e.g. bytes 0x0A, 0xFF give
                         // "0aff".
                         IEnumerable<String> foobarnokey = token.Select(i => i.ToString("x2"));

@@ -821,10 +821,9 @@ namespace SharpLock
                         }
                         else
                         {                            
-                            // A relative focuser takes a signed offset. Here the sign is flipped,
-                            // so a negative correction is sent as a positive count, unlike the
-                            // positive branch below.
-                            myFocuser.Move(-FocuserCorrection);
+                            // A relative focuser takes the signed offset, as in the positive
+                            // branch below.
+                            myFocuser.Move(FocuserCorrection);
                         }
                     }
                     if (FocuserCorrection > 0)
@@ -1078,7 +1077,7 @@ namespace SharpLock
                 }
                 else
                 {
-                    myFocuser.Move(-FocuserCorrection);
+                    myFocuser.Move(FocuserCorrection);
                 }
             }
             if (FocuserCorrection > 0)
@@ -1310,8 +1309,8 @@ namespace SharpLock
                                 Temp = "0.0";
                             }
 
-                            // The loop repeats until the text parses. An empty reply inside the
-                            // loop does not parse, so the user cannot cancel out of it.
+                            // The loop repeats until the text parses. An empty reply (Cancel)
+                            // counts as 0.0, as above, so the user can leave it.
                             while (double.TryParse(Temp, out _) == false)
                             {
                                 MessageBox.Show(
@@ -1319,6 +1318,10 @@ namespace SharpLock
                                     "Error: Invalid step size");
                                 Temp = Microsoft.VisualBasic.Interaction.InputBox(
                                     "Focuser step size (micron per step)", "Step size [micron/step]:", "0.0");
+                                if (Temp == "")
+                                {
+                                    Temp = "0.0";
+                                }
                             }
 
                             if (Convert.ToDouble(Temp) > 0)
@@ -1389,7 +1392,14 @@ namespace SharpLock
             }
             else
             {
-                if (MessageBox.Show("Would you like to save the calibration data?",
+                // Ks is the roundness change per step, so a calibration without a focuser move
+                // has none to save.
+                if (myFocuser.Position == FocuserCalibrationPosition)
+                {
+                    MessageBox.Show("The focuser was not moved during the calibration, so there is no calibration to save.",
+                        "Calibration failed");
+                }
+                else if (MessageBox.Show("Would you like to save the calibration data?",
                     "Calibration successful",
                     MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
@@ -1411,7 +1421,7 @@ namespace SharpLock
                     StepCalibration = myFocuser.Position - FocuserCalibrationPosition;
                     // Ks = change in averaged absolute roundness per step. Example: roundness
                     // rising from 5 to 15 over 200 steps gives 0.05, which becomes 0.065 after the
-                    // 1.3 factor. A zero step change divides by zero.
+                    // 1.3 factor.
                     KsValue = (AverageAbsoluteRoudnessValue - AbsoluteRoundnessCalibration) / StepCalibration; 
 
                     KsValue = KsValue * RoundnessChangePerFocuserStepFightingEffectFactor; 
@@ -1699,6 +1709,7 @@ namespace SharpLock
 
         internal void setStopGap( Int32 stopgap)
         {
+            StopGapValue = stopgap;
             Properties.Settings.Default.StopGap = stopgap;
             Properties.Settings.Default.Save();
         }

@@ -21,6 +21,7 @@ namespace XMLSettingsFile {
         }
 
         public void setupFile(String Path, String FileName, String SystemName) {
+            if (writer != null) writer.Close();
             writer = XmlWriter.Create(Path + FileName, settings);
             settings.Indent = true;
             writer.WriteStartDocument();
@@ -34,9 +35,11 @@ namespace XMLSettingsFile {
         }
 
         public void setupFile(String Path, String FileName) {
+            if (writer != null) writer.Close();
             writer = XmlWriter.Create(Path + FileName, settings);
             settings.Indent = true;
             writer.WriteStartDocument();
+            writer.WriteStartElement("FocusLockSettings");
         }
 
         /**
@@ -68,7 +71,7 @@ namespace XMLSettingsFile {
         }
 
         public void saveSettings() {
-            // This closes the FocusLockSettings element opened by the three-argument setupFile.
+            // This closes the FocusLockSettings element opened by setupFile.
             writer.WriteEndElement();
             writer.WriteEndDocument();
             writer.Flush();

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using FocuserAccess;
 using FocusLockUI;
@@ -205,6 +207,52 @@ namespace FocusLock.Tests
                 PlotAndProfileTests.Library.setStopGap(0);
                 Calibration(0, 0);
                 focuser.Connected = false;
+            }
+        }
+
+        /// <summary>
+        /// A focuser that takes signed relative moves, which IFocuser allows and none of the
+        /// stand-ins is; it records each move.
+        /// </summary>
+        private class RelativeFocuser : IFocuser
+        {
+            internal readonly List<int> Moves = new List<int>();
+            public void Dispose() { }
+            public void Move(int pos) { Moves.Add(pos); }
+            public bool Absolute { get { return false; } }
+            public bool Backlash { get; set; }
+            public int BacklashSteps { get; set; }
+            public bool Connected { get; set; } = true;
+            public bool IsMoving { get { return false; } }
+            public int MaxStep { get { return 10000; } }
+            public string Name { get { return "relative"; } }
+            public int Position { get { return 0; } }
+            public double StepSize { get { return 1; } }
+            public double Temperature { get { return 20; } }
+        }
+
+        [Fact]
+        public void ARelativeFocuserIsMovedBySignedCorrections()
+        {
+            GC.KeepAlive(Ui.Main);
+            var focuser = new RelativeFocuser();
+            int[,] star = TestFrames.Star(40, 30, 3, 2, 0);
+            try
+            {
+                // The star is longer across than high, so both the lock and the auto focus at
+                // start move in: a negative count.
+                SharpLockLibrary library = RunningLibrary(focuser, 0, 1, 0);
+                focuser.Moves.Clear();
+                Feed(library, star, 1);
+                Assert.True(focuser.Moves.Single() < 0, "the lock moved out: " + focuser.Moves.Single());
+                focuser.Moves.Clear();
+                library.autoFocusAtStart(1);
+                Assert.True(focuser.Moves.Single() < 0, "the auto focus moved out: " + focuser.Moves.Single());
+            }
+            finally
+            {
+                PlotAndProfileTests.Library.setStopGap(0);
+                Calibration(0, 0);
             }
         }
     }

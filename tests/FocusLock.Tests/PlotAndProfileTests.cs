@@ -104,6 +104,16 @@ namespace FocusLock.Tests
                     new[] { Settings.Default.FocuserMode, Settings.Default.FocuserName, Settings.Default.CameraMode, Settings.Default.CameraName, Settings.Default.FilterWheelMode, Settings.Default.FilterWheelName });
                 Assert.Equal(new[] { 0.25, (1 - Math.Exp(-1 / 12.0)) / 0.25, 12, 1.5, 30 },
                     new[] { Library.getKs(), Library.getKc(), Library.getTimeConstant(), Library.getOffsetReference(), Library.getReferenceRelativeRoundnessAngle() }, new RoundedComparer());
+
+                // A file begun without a system name is whole XML too.
+                var plain = new XMLReadWriteSettings();
+                plain.setupFile(folder, "plain.xml");
+                plain.writeSettings("First", "1");
+                plain.writeSettings("Second", "2");
+                plain.saveSettings();
+                var written = new System.Xml.XmlDocument();
+                written.Load(folder + "plain.xml");
+                Assert.Equal(2, written.DocumentElement.ChildNodes.Count);
             }
             finally
             {
