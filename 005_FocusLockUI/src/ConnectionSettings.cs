@@ -80,15 +80,14 @@ namespace FocusLockUI
             if (Settings.Default.FocuserName != "NONE") ConnectFocuserButton.Enabled = true;
             if (Settings.Default.FilterWheelName != "NONE") ConnectFilterWheelButton.Enabled = true;
 
-            // The camera mode decides the filter wheel buttons here, and the filter wheel mode
-            // decides the focuser buttons, rather than each device's own mode.
-            if (Settings.Default.CameraMode != "ASCOM")  
+            // Each device's own mode decides its buttons.
+            if (Settings.Default.FilterWheelMode != "ASCOM")  
             {
                 ConnectFilterWheelButton.Enabled = true;
                 SelectFilterWheelButton.Enabled = false;
             }
 
-            if (Settings.Default.FilterWheelMode != "ASCOM")
+            if (Settings.Default.FocuserMode != "ASCOM")
             {
                 ConnectFocuserButton.Enabled = true;
                 SelectFocuserButton.Enabled = false;
@@ -279,6 +278,12 @@ namespace FocusLockUI
                     // catch, the message is shown and the button stays "Disconnect".
                     myCamera.Connected = false;
                     myCamera = null;
+                    // The main camera opened with the guide camera is closed with it too.
+                    if (myMainCamera != null)
+                    {
+                        myMainCamera.Connected = false;
+                        myMainCamera = null;
+                    }
                     ConnectCameraButton.Text = "Connect";
                     CameraStatus.BackColor = Color.Red;
                     // Select is turned back on only in ASCOM mode, since the chooser serves only
@@ -428,7 +433,16 @@ namespace FocusLockUI
 
             // The current ProgID preselects the entry in the chooser. A null or empty result means
             // the user cancelled, and the stored name is left unchanged.
-            ProgIdFocuser = ASCOM.DriverAccess.Focuser.Choose(ProgIdFocuser);
+            try
+            {
+                ProgIdFocuser = ASCOM.DriverAccess.Focuser.Choose(ProgIdFocuser);
+            }
+            catch (Exception ex)
+            {
+                // As for the camera, a chooser failure is logged and the window comes back.
+                EventLogger.LogMessage("Focuser Connection Error, ASCOM\n" + ex + "\n" + ex.Message, TraceLevel.Error);
+                ProgIdFocuser = null;
+            }
 
             if (ProgIdFocuser == null || ProgIdFocuser == "")
             {
@@ -475,12 +489,12 @@ namespace FocusLockUI
                 }
                 {
                     // Runs after a chooser exception too. An empty ProgID here disables the
-                    // focuser's Connect button, not the camera's.
+                    // camera's Connect button.
                     if (ProgIdCamera == null || ProgIdCamera == "")
                     {
                         this.Enabled = true;
                         this.Show();
-                        this.ConnectFocuserButton.Enabled = false;
+                        this.ConnectCameraButton.Enabled = false;
                     }
                     else
                     {
@@ -505,7 +519,16 @@ namespace FocusLockUI
             this.Enabled = false;
             this.Hide();
 
-            ProgIdFilterWheel = ASCOM.DriverAccess.FilterWheel.Choose(ProgIdFilterWheel);
+            try
+            {
+                ProgIdFilterWheel = ASCOM.DriverAccess.FilterWheel.Choose(ProgIdFilterWheel);
+            }
+            catch (Exception ex)
+            {
+                // As for the camera, a chooser failure is logged and the window comes back.
+                EventLogger.LogMessage("FilterWheel Connection Error, ASCOM\n" + ex + "\n" + ex.Message, TraceLevel.Error);
+                ProgIdFilterWheel = null;
+            }
 
             if (ProgIdFilterWheel == null || ProgIdFilterWheel == "")
             {
@@ -531,12 +554,15 @@ namespace FocusLockUI
         private void CameraModes_SelectedIndexChanged(object sender, EventArgs e)
         {
 
-            // The mode cannot be changed while connected. The combo box still shows the new
-            // choice, but the saved mode stays unchanged, and the TheSkyX and PHD2 checks below
-            // use that saved mode.
+            // The mode cannot be changed while connected. The combo box goes back to the saved
+            // mode, which the TheSkyX and PHD2 checks below use.
             if (ConnectCameraButton.Text == "Disconnect")
             {
-                MessageBox.Show(MessageStorage.DeviceModeSwitchWarning);
+                if (CameraModes.SelectedItem.ToString() != Settings.Default.CameraMode)
+                {
+                    MessageBox.Show(MessageStorage.DeviceModeSwitchWarning);
+                    CameraModes.SelectedItem = Settings.Default.CameraMode;
+                }
             }
             else
             {
@@ -581,7 +607,12 @@ namespace FocusLockUI
         {
             if (ConnectFocuserButton.Text == "Disconnect")
             {
-                MessageBox.Show(MessageStorage.DeviceModeSwitchWarning);
+                // As for the camera, the combo box goes back to the saved mode.
+                if (FocuserModes.SelectedItem.ToString() != Settings.Default.FocuserMode)
+                {
+                    MessageBox.Show(MessageStorage.DeviceModeSwitchWarning);
+                    FocuserModes.SelectedItem = Settings.Default.FocuserMode;
+                }
             }
             else
             {
@@ -615,7 +646,12 @@ namespace FocusLockUI
         {
             if (ConnectFilterWheelButton.Text == "Disconnect")
             {
-                MessageBox.Show(MessageStorage.DeviceModeSwitchWarning);
+                // As for the camera, the combo box goes back to the saved mode.
+                if (FWModes.SelectedItem.ToString() != Settings.Default.FilterWheelMode)
+                {
+                    MessageBox.Show(MessageStorage.DeviceModeSwitchWarning);
+                    FWModes.SelectedItem = Settings.Default.FilterWheelMode;
+                }
             }
             else
             {
@@ -657,8 +693,12 @@ namespace FocusLockUI
         /// <param name="e"></param>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            // Closing is cancelled so the form is never disposed by the close button; it only
-            // hides, the same as Exit.
+            // Application exit and Windows shutdown close the form. Otherwise closing is
+            // cancelled so the form is never disposed by the close button; it only hides, the
+            // same as Exit.
+            base.OnFormClosing(e);
+            if (e.CloseReason != CloseReason.UserClosing)
+                return;
             this.Hide();
             e.Cancel = true;
 
@@ -940,9 +980,9 @@ namespace FocusLockUI
             }
             catch (Exception ex)
             {
-                // This logging can fail for the same reason as the call above, and that would
-                // throw out of Install before the error box and base.Install run.
-                EventLogger.LogMessage("" + ex, TraceLevel.Error);
+                // This logging can fail for the same reason as the call above, so its failure is
+                // let go and the error box and base.Install still run.
+                try { EventLogger.LogMessage("" + ex, TraceLevel.Error); } catch { }
                 CustomErrorBox ceb = new CustomErrorBox(MessageStorage.EventLoggerFailure, "Install Error");
                 ceb.ShowDialog();
             }

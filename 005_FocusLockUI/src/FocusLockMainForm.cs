@@ -89,10 +89,13 @@ namespace FocusLockUI
 
         private void ParseMessage(ClientInfo ci, string message)
         {
-            var messageObj = Serializer.DeSerializeObject<CommObj>(message);
-            Console.WriteLine(ci.ID + " DriverID " + messageObj.Command);
+            // A message that does not deserialize gets an Error reply with an empty envelope's
+            // transaction id.
+            var messageObj = new CommObj();
             try
             {
+                messageObj = Serializer.DeSerializeObject<CommObj>(message);
+                Console.WriteLine(ci.ID + " DriverID " + messageObj.Command);
                 switch (messageObj.Command.CommandStr)
                 {
                     case "IsLockReady":
@@ -169,7 +172,7 @@ namespace FocusLockUI
                         // The reply is sent before Close, because closing ends the process through
                         // Environment.Exit in OnFormClosing.
                         SendMessage(ci, messageObj.TransactionID, messageObj.Command.CommandStr, new object[] { "Closing" });
-                        Close();
+                        InvokerBtn.Invoke(new MethodInvoker(Close));
                         break;
 
                     case "InterfaceVersionNumber":
@@ -510,7 +513,7 @@ namespace FocusLockUI
                 return;
             }
             OpenFileDialog ofd = new OpenFileDialog();
-            ofd.InitialDirectory = Convert.ToString(Environment.SpecialFolder.Personal);
+            ofd.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             ofd.Filter = "(*.xml)|*.XML";
             ofd.FilterIndex = 1; //default
             ofd.Title = "Load Profile";
@@ -656,7 +659,7 @@ namespace FocusLockUI
             XMLReadWriteSettings file = new XMLReadWriteSettings();
 
             SaveFileDialog svd = new SaveFileDialog();
-            svd.InitialDirectory = Convert.ToString(Environment.SpecialFolder.Personal);
+            svd.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             svd.Filter = "(*.xml)|*.XML";
             svd.FilterIndex = 1; //default
             svd.Title = "Save Profile";
@@ -1106,6 +1109,9 @@ namespace FocusLockUI
             // content.
             graph.FillRectangle(brush, new RectangleF(0, 0, bgWidth, bgHeight));
             graph.DrawImage(bitmap, new Rectangle(((int) bgWidth - scaleWidth)/2, ((int) bgHeight - scaleHeight)/2, scaleWidth, scaleHeight));
+            graph.Dispose();
+            brush.Dispose();
+            img.Dispose();
             return bmp;
         }
 
@@ -1117,7 +1123,13 @@ namespace FocusLockUI
                 // The image arrives on the camera's thread, so the picture box takes it on the UI
                 // thread: a picture box changed from two threads breaks its painting under Mono.
                 Image image = createImage(data.myLastImage, data.MaxVal, data.MinVal);
-                InvokerBtn.BeginInvoke(new MethodInvoker(delegate { LastCameraImage.Image = image; }));
+                // The image it replaces is released there.
+                InvokerBtn.BeginInvoke(new MethodInvoker(delegate
+                {
+                    Image shown = LastCameraImage.Image;
+                    LastCameraImage.Image = image;
+                    if (shown != null) shown.Dispose();
+                }));
             }
             catch (Exception e)
             {

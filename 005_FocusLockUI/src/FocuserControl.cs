@@ -66,8 +66,8 @@ namespace FocusLockUI
         }
 
         /// <summary>
-        /// The whole update sits in an empty catch, so a property read that throws leaves the
-        /// labels and buttons partly updated. A null focuser changes nothing on screen.
+        /// A property read that throws shows the focuser as lost and disables the move buttons. A
+        /// null focuser changes nothing on screen.
         /// </summary>
         private void UpdateUI(IFocuser focuser)
         {
@@ -102,6 +102,10 @@ namespace FocusLockUI
             }
             catch
             {
+                this.ConnectedLight.BackColor = Color.Red;
+                this.OutBTN.Enabled = false;
+                this.InBTN.Enabled = false;
+                this.MoveBTN.Enabled = false;
             }
         }
         #endregion
@@ -125,12 +129,16 @@ namespace FocusLockUI
             // 1500 plus 000200 gives a move to 1700.
             if (myFocuser != null && myFocuser.Connected)
             {
+                // The focuser and the box are read here on the UI thread, before the task starts.
+                IFocuser focuser = myFocuser;
+                string step = this.RelativeMoveTarget.Text;
                 Task moveOut = new Task(() =>
                             {
-                                // This runs on a pool thread, so it reads the text box off the UI
-                                // thread. A blank box makes Convert.ToInt32 throw inside the task.
-                                myFocuser.Move(myFocuser.Position + Convert.ToInt32(this.RelativeMoveTarget.Text));
+                                // A blank box makes Convert.ToInt32 throw inside the task, and
+                                // ShowMoveError shows it.
+                                focuser.Move(focuser.Position + Convert.ToInt32(step));
                             });
+                moveOut.ContinueWith(ShowMoveError, TaskContinuationOptions.OnlyOnFaulted);
                 moveOut.Start();
             }
         }
@@ -143,12 +151,15 @@ namespace FocusLockUI
         {
             if (myFocuser != null && myFocuser.Connected)
             {
+                IFocuser focuser = myFocuser;
+                string step = this.RelativeMoveTarget.Text;
                 Task moveIn = new Task(() =>
                     {   
                         // In subtracts the box value, so 1500 with 000200 gives 1300. Nothing here
                         // keeps the result from going below zero.
-                        myFocuser.Move(myFocuser.Position - Convert.ToInt32(this.RelativeMoveTarget.Text));
+                        focuser.Move(focuser.Position - Convert.ToInt32(step));
                     });
+                moveIn.ContinueWith(ShowMoveError, TaskContinuationOptions.OnlyOnFaulted);
                 moveIn.Start();
             }
                 
@@ -162,15 +173,26 @@ namespace FocusLockUI
         {
             if (myFocuser != null && myFocuser.Connected)
             {
+                IFocuser focuser = myFocuser;
+                string target = this.ABSTargetFocuser.Text;
                 Task move = new Task(() =>
                     {
                         // The box value is sent as the target position as it stands, with no range
                         // check against the focuser.
-                        myFocuser.Move(Convert.ToInt32(this.ABSTargetFocuser.Text));
+                        focuser.Move(Convert.ToInt32(target));
                     });
+                move.ContinueWith(ShowMoveError, TaskContinuationOptions.OnlyOnFaulted);
                 move.Start();
             }
                 
+        }
+
+        /// <summary>
+        /// Shows on the UI thread why a move started by one of the buttons failed.
+        /// </summary>
+        private void ShowMoveError(Task move)
+        {
+            this.BeginInvoke(new MethodInvoker(() => MessageBox.Show(move.Exception.InnerException.Message, "Focuser move failed")));
         }
 
         #endregion

@@ -166,6 +166,11 @@ namespace FocusLockUI
         /// <param name="e"> Form closing event </param>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
+            // Application exit and Windows shutdown close the form; a close by the user hides it.
+            base.OnFormClosing(e);
+            if (e.CloseReason != CloseReason.UserClosing)
+                return;
+
             // Hide instead of closing
             this.Hide();
 

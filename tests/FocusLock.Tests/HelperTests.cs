@@ -118,6 +118,20 @@ namespace FocusLock.Tests
             var installer = new InstallerCustomActions();
             installer.Install(new Hashtable());
             Assert.True(EventLogHolds("Installer Custom Action - Event Log Created During Install"));
+
+            // Where the event log cannot be written, the installer says so and still installs.
+            string eventLog = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE");
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:/etc/hostname/eventlog");
+            try
+            {
+                var install = System.Threading.Tasks.Task.Run(() => new InstallerCustomActions().Install(new Hashtable()));
+                Ui.Close(Ui.WaitForForm<CustomErrorBox>());
+                install.Wait();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", eventLog);
+            }
         }
     }
 }

@@ -95,6 +95,35 @@ namespace FocusLock.Tests
         }
 
         [Fact]
+        public void ManualCalibrationWithoutAFocuserMoveSavesNothing()
+        {
+            ConnectionTests.UseAscomDevices(withFilterWheel: false);
+            LockTests.Calibration(0, 0);
+            ConnectionTests.ConnectAll();
+            try
+            {
+                // The served star stretches on its own, with the focuser standing still.
+                Ui.WaitUntil(() => FocusLockStubs.StubFrames.FrameNumber % 40 < 3, "the start of the frame cycle");
+                PlotAndProfileTests.WaitForFrames(3);
+                Ui.AnswerAll(Ui.BeginClick(Ui.Main, "manualCalibrationToolStripMenuItem"), DialogResult.Yes);
+                double start = Get<double>("ManualCalibrationStartValue");
+                Ui.WaitUntil(() => Math.Abs(Ui.Get(() => PlotAndProfileTests.Library.getAverageAbsoluteRoundness())) > Math.Abs(start) + 15, "the roundness to change");
+
+                IAsyncResult click = Ui.BeginClick(Ui.Main, "manualCalibrationToolStripMenuItem");
+                Assert.Contains("focuser was not moved", Ui.Answer());
+                Assert.Contains("pre-calibration position", Ui.Answer(DialogResult.No));
+                Ui.End(click);
+                Assert.Equal(0, PlotAndProfileTests.Library.getKs());
+                Assert.Equal(0, SharpLock.Properties.Settings.Default.Ks);
+            }
+            finally
+            {
+                ConnectionTests.DisconnectAll();
+                LockTests.Calibration(0, 0);
+            }
+        }
+
+        [Fact]
         public void FocuserControlShowsAndMovesTheFocuser()
         {
             ConnectionTests.UseAscomDevices(withFilterWheel: false);
@@ -117,6 +146,11 @@ namespace FocusLock.Tests
                 Ui.Do(() => Ui.Field<MaskedTextBox>(control, "ABSTargetFocuser").Text = "4321");
                 Ui.Do(() => Ui.Field<Button>(control, "MoveBTN").PerformClick());
                 Ui.WaitUntil(() => focuser.Position == 4321, "the absolute move");
+
+                // A move that fails, here on a blank box, is shown.
+                Ui.Do(() => Ui.Field<MaskedTextBox>(control, "ABSTargetFocuser").Text = "");
+                Ui.Do(() => Ui.Field<Button>(control, "MoveBTN").PerformClick());
+                Assert.NotEmpty(Ui.Answer());
 
                 Ui.Close(control);
                 Assert.False(control.IsDisposed);
@@ -165,6 +199,10 @@ namespace FocusLock.Tests
                 Assert.Equal("All Systems Connected.", Get<NotifyIcon>("FocusLockAlerts").BalloonTipText);
                 PlotAndProfileTests.WaitForFrames(3);
                 Ui.WaitUntil(() => Ui.Get(() => Get<PictureBox>("LastCameraImage").Image != null), "the picture");
+                // Each picture is released once the next one replaces it.
+                Image first = Ui.Get(() => Get<PictureBox>("LastCameraImage").Image);
+                Ui.WaitUntil(() => Ui.Get(() => Get<PictureBox>("LastCameraImage").Image != first), "the next picture");
+                Assert.ThrowsAny<ArgumentException>(() => first.Width);
                 Color centre = Ui.Get(() => ((Bitmap)Get<PictureBox>("LastCameraImage").Image).GetPixel(155, 117));
                 Assert.True(centre.R > 0 && centre.G == 0 && centre.B == 0, "night mode draws in red: " + centre);
                 Assert.Equal(Color.Green, Get<Panel>("SNRStatus").BackColor);
@@ -256,6 +294,34 @@ namespace FocusLock.Tests
             finally
             {
                 ConnectionTests.DisconnectAll();
+            }
+        }
+
+        [Fact]
+        public void ConnectionSettingsButtonsFollowEachDevicesOwnMode()
+        {
+            ConnectionTests.UseAscomDevices(withFilterWheel: false);
+            ConnectionTests.DisconnectAll();
+            try
+            {
+                // An ASCOM device with no driver chosen offers Select, not Connect, whatever the
+                // other devices' modes.
+                foreach (string[] modes in new[] { new[] { "PHD2", "ASCOM", "FilterWheel" }, new[] { "ASCOM", "MaxIm", "Focuser" } })
+                {
+                    Settings.Default.CameraMode = modes[0];
+                    Settings.Default.FilterWheelMode = modes[1];
+                    Settings.Default.FilterWheelName = Settings.Default.FocuserName = "NONE";
+                    IAsyncResult open = Ui.BeginClick(Ui.Main, "connectionSettingsToolStripMenuItem");
+                    ConnectionSettings window = Ui.WaitForForm<ConnectionSettings>();
+                    Assert.True(Ui.Get(() => Ui.Field<Button>(window, "Select" + modes[2] + "Button").Enabled));
+                    Assert.False(Ui.Get(() => Ui.Field<Button>(window, "Connect" + modes[2] + "Button").Enabled));
+                    Ui.Do(() => Ui.Field<Button>(window, "ExitButton").PerformClick());
+                    Ui.End(open);
+                }
+            }
+            finally
+            {
+                ConnectionTests.UseAscomDevices(withFilterWheel: false);
             }
         }
 

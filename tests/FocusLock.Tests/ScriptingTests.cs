@@ -48,6 +48,11 @@ namespace FocusLock.Tests
                 Assert.Equal("Error", reply.Command.CommandStr);
                 Assert.Equal(new object[] { "FocusLock must have the Lock available in order to start.", "StartLock" }, reply.Command.Payload);
 
+                // A line that is no serialized command gets an Error reply too.
+                writer.Write("not a command\n");
+                writer.Flush();
+                Assert.Equal("Error", Serializer.DeSerializeObject<CommObj>(reader.ReadLine()).Command.CommandStr);
+
                 Assert.Null(Send(writer, reader, "NoSuchCommand"));
             }
         }
