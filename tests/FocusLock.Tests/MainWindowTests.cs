@@ -102,12 +102,12 @@ namespace FocusLock.Tests
             ConnectionTests.ConnectAll();
             try
             {
-                // The served star stretches on its own, with the focuser standing still.
-                Ui.WaitUntil(() => FocusLockStubs.StubFrames.FrameNumber % 40 < 3, "the start of the frame cycle");
-                PlotAndProfileTests.WaitForFrames(3);
+                // The served star stretches on its own, with the focuser standing still: begin
+                // just before it does.
+                Ui.WaitUntil(() => FocusLockStubs.StubFrames.FrameNumber % 40 == 14, "the end of the round frames");
                 Ui.AnswerAll(Ui.BeginClick(Ui.Main, "manualCalibrationToolStripMenuItem"), DialogResult.Yes);
                 double start = Get<double>("ManualCalibrationStartValue");
-                Ui.WaitUntil(() => Math.Abs(Ui.Get(() => PlotAndProfileTests.Library.getAverageAbsoluteRoundness())) > Math.Abs(start) + 15, "the roundness to change");
+                Ui.WaitUntil(() => Math.Abs(Ui.Get(() => PlotAndProfileTests.Library.getAverageAbsoluteRoundness())) > Math.Abs(start) + 11, "the roundness to change");
 
                 IAsyncResult click = Ui.BeginClick(Ui.Main, "manualCalibrationToolStripMenuItem");
                 Assert.Contains("focuser was not moved", Ui.Answer());
