@@ -37,7 +37,7 @@ namespace FilterWheelAccess
 				if (value)
 				{
 					// Creates the camera object once and reuses it on later connects. Setting
-					// false does nothing here, so the link stays enabled.
+					// false only stops the polling, so the link stays enabled.
 					if (MaxImConnection.MaxImConnection.MaxImConnectionAccess == null)
 						MaxImConnection.MaxImConnection.MaxImConnectionAccess =
 							new MaxIm.CCDCamera();
