@@ -55,9 +55,10 @@ namespace FocusLock.Tests
         }
 
         /// <summary>
-        /// Stops the polling timer that a filter wheel or camera back-end starts as it is built
-        /// and keeps running after it is disconnected, so a device that a test is done with
-        /// no longer takes the thread pool's time from the tests after it.
+        /// Stops the polling timer that a filter wheel or camera back-end starts as it is built.
+        /// Disconnecting stops it too, but a device that never connected keeps it running, so a
+        /// device that a test is done with no longer takes the thread pool's time from the tests
+        /// after it.
         /// </summary>
         internal static void StopPolling(params object[] devices)
         {
