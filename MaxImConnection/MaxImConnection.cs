@@ -8,15 +8,15 @@ namespace MaxImConnection {
     public static class MaxImConnection {
 
         static MaxImConnection() {
-            ApplicationMonitor = new Application();
+            MaxImApplication = new Application();
             MaxImConnectionAccess = new CCDCamera();
             MaxImMainCameraConnectionAccess = new CCDCamera();
 
             // LockApp keeps the imaging application running after this program releases it.
-            ApplicationMonitor.LockApp= true;
+            MaxImApplication.LockApp = true;
         }
 
-        internal static Application ApplicationMonitor { get; private set; }
+        internal static Application MaxImApplication { get; private set; }
 
         public static CCDCamera MaxImConnectionAccess { get; set; }
 
