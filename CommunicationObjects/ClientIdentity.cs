@@ -28,10 +28,10 @@ namespace CommunicationObjects
 
         public override bool Equals(object obj)
         {
-            ClientIdentity temp = obj as ClientIdentity;
-            if (temp == null)
+            ClientIdentity other = obj as ClientIdentity;
+            if (other == null)
                 return false;
-            return this.ClientName == temp.ClientName && this.ClientInstanceNumber == temp.ClientInstanceNumber;
+            return this.ClientName == other.ClientName && this.ClientInstanceNumber == other.ClientInstanceNumber;
         }
     }
 

@@ -78,14 +78,12 @@ namespace CommunicationObjects
                         byte[] token = System.Reflection.AssemblyName.GetAssemblyName(p.MainModule.FileName).GetPublicKeyToken();
                         // Token bytes become two-digit lowercase hex, e.g. bytes 0x0A, 0xFF give
                         // "0aff".
-                        IEnumerable<String> foobarnokey = token.Select(i => i.ToString("x2"));
-                        IEnumerable<string> foobar = foobarnokey.AsEnumerable<string>().Select(x => x);
+                        IEnumerable<string> tokenDigits = token.Select(i => i.ToString("x2"));
                         // An unsigned assembly has an empty token, and Aggregate on an empty list
                         // throws, so such processes also go to the catch.
-                        string foobar2 = foobar.ToList().Aggregate((a, b) => a + b); ;
-                        string foobar3 = "" + foobar2;
+                        string tokenText = tokenDigits.Aggregate((a, b) => a + b);
 
-                        if (foobar3 == "91186204dfb26bf8" || foobar3 == "dcc1a28001d622b7") // Supposedly those are DoubleClick and eClick respectively
+                        if (tokenText == "91186204dfb26bf8" || tokenText == "dcc1a28001d622b7") // Supposedly those are DoubleClick and eClick respectively
                         { // Valid DoubleClick or eClick instance was found
                             result++;
                         }
@@ -93,8 +91,8 @@ namespace CommunicationObjects
                     catch
                     {
                         // Might be UltraClick or LEB defaulting to DoubleClick
-                        if (SContains(p.MainWindowTitle, "FocusLock", StringComparison.InvariantCultureIgnoreCase) &&
-                            SContains(p.ProcessName, "FocusLock", StringComparison.InvariantCultureIgnoreCase))
+                        if (ContainsText(p.MainWindowTitle, "FocusLock", StringComparison.InvariantCultureIgnoreCase) &&
+                            ContainsText(p.ProcessName, "FocusLock", StringComparison.InvariantCultureIgnoreCase))
                         {
                             result++;
                         }
@@ -104,7 +102,7 @@ namespace CommunicationObjects
             return result;
         }
 
-        private static bool SContains(string source, string toCheck, StringComparison comp)
+        private static bool ContainsText(string source, string toCheck, StringComparison comp)
         {
             // IndexOf with a comparison stands in for a case-insensitive Contains.
             return source.IndexOf(toCheck, comp) >= 0;

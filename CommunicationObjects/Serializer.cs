@@ -125,7 +125,7 @@ namespace CommunicationObjects
                     textReader.Close();
                 }
 
-                return (T)deserializedObject;
+                return deserializedObject;
             }
             catch (Exception ex)
             {
