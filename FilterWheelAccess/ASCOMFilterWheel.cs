@@ -90,8 +90,7 @@ namespace FilterWheelAccess
             {
                 if (isConnected())
                 {
-                    // Convert.ToInt16 on a short is an identity conversion.
-                    myASCOMFilterWheel.Position = Convert.ToInt16(value);
+                    myASCOMFilterWheel.Position = value;
                     // The short pause gives the driver time after the move command, before the
                     // caller polls again.
                     Thread.Sleep(250);

@@ -1,10 +1,4 @@
-using MaxImConnection;
-using TheSkyXConnection;
-using RestSharp;
 using System;
-using ASCOM.DriverAccess;
-using System.Runtime.Versioning;
-using System.Timers;
 
 namespace FilterWheelAccess { 
 	static class AccessFilterWheel

@@ -1,4 +1,3 @@
-using MaxImConnection;
 using System.Timers;
 
 namespace FilterWheelAccess

@@ -58,7 +58,7 @@ namespace FilterWheelAccess
 			{
 				if (!IsConnected())
 					throw new Exception("FilterWheel must be connected to move");
-				MaxImConnection.MaxImConnection.MaxImConnectionAccess.Filter = Convert.ToInt16(value);
+				MaxImConnection.MaxImConnection.MaxImConnectionAccess.Filter = value;
 				// Gives the wheel a moment to start moving so an immediate read does not return
 				// the old slot.
 				System.Threading.Thread.Sleep(250);

@@ -1,9 +1,5 @@
 using System;
-using MaxImConnection;
-using FilterWheelAccess.Properties;
 using RestSharp;
-using Newtonsoft.Json;
-using System.Dynamic;
 using System.Timers;
 
 namespace FilterWheelAccess
@@ -14,9 +10,9 @@ namespace FilterWheelAccess
 		{
 			// The 32 names are placeholders, "SGP 0" to "SGP 31", because CanReportNames is false
 			// for this back-end.
-			for (int i = 0; i < fakenames.Length; i++)
+			for (int i = 0; i < placeholderNames.Length; i++)
 			{
-				fakenames[i] = "SGP " + i;
+				placeholderNames[i] = "SGP " + i;
 			}
 			UpdateTimer.Elapsed += new ElapsedEventHandler(checkForFWChange);
 		}
@@ -52,7 +48,7 @@ namespace FilterWheelAccess
         public event FilterWheelChanged FWChanged;
 		private bool connectedToSGP;
 		private int polling;
-		private string[] fakenames = new string[32];
+		private string[] placeholderNames = new string[32];
 
 		public void OnChanged(EventArgs e)
 		{
@@ -94,17 +90,17 @@ namespace FilterWheelAccess
                 if (isConnected())
                 {
                     dynamic propertyResult = APIAccess.Access.Get(new RestRequest(SGPTypes.FilterWheelPos + "?format=json"));
-                    bool propertyResult1 = Convert.ToBoolean(propertyResult.Success);
+                    bool success = Convert.ToBoolean(propertyResult.Success);
 
-                    if (propertyResult1 == true)
+                    if (success == true)
                     {
-                        short WheelPosition = (short)propertyResult.Position;
+                        short wheelPosition = (short)propertyResult.Position;
                         // While the wheel moves the last known position is returned, which is -1
                         // before any successful read.
-                        if (WheelPosition == -1) //-1 means wheel is in motion, return last known position.
+                        if (wheelPosition == -1) //-1 means wheel is in motion, return last known position.
                             return myFilterWheelLastPosition;
                         else
-                            return WheelPosition;
+                            return wheelPosition;
                     }
                     else
                     {
@@ -160,7 +156,7 @@ namespace FilterWheelAccess
         {
             get
             {
-                return fakenames;
+                return placeholderNames;
             }
         }
 
@@ -177,10 +173,10 @@ namespace FilterWheelAccess
                         SGPTypes.DeviceStatus + "/" + 
                         SGPTypes.DeviceTypeFilterWheel + "?format=json"));
 
-                String DeviceState = Convert.ToString(propertyResult.State);
+                String deviceState = Convert.ToString(propertyResult.State);
                 // A null State is treated as disconnected, as Convert.ToString turns it into an
                 // empty string rather than DISCONNECTED.
-                if (DeviceState != DeviceStatus.DeviceState.DISCONNECTED.ToString() && propertyResult.State != null)
+                if (deviceState != DeviceStatus.DeviceState.DISCONNECTED.ToString() && propertyResult.State != null)
                 {
                     return true;
                 }

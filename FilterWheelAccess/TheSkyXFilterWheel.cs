@@ -71,11 +71,11 @@ namespace FilterWheelAccess
 						// fall back to the zero-based index.
 						if (Convert.ToInt32(TheSkyXConnection.TSXConnection.app.build) > 10225)
 						{
-							int x = TheSkyXConnection.TSXConnection.TSXHardwareConnection.PropLng("m_nFilterIndex Real-Time");
+							int realTimeIndex = TheSkyXConnection.TSXConnection.TSXHardwareConnection.PropLng("m_nFilterIndex Real-Time");
 
 							var y = TheSkyXConnection.TSXConnection.TSXHardwareConnection.FilterIndexZeroBased;
 
-							return Convert.ToInt16(x);
+							return Convert.ToInt16(realTimeIndex);
 						}
 						return Convert.ToInt16(TheSkyXConnection.TSXConnection.TSXHardwareConnection.FilterIndexZeroBased);
 					}
@@ -95,7 +95,7 @@ namespace FilterWheelAccess
 			{
 				if (!isConnected())
 					throw new Exception("FilterWheel must be connected to move");
-				TheSkyXConnection.TSXConnection.TSXHardwareConnection.FilterIndexZeroBased = Convert.ToInt16(value);
+				TheSkyXConnection.TSXConnection.TSXHardwareConnection.FilterIndexZeroBased = value;
 				System.Threading.Thread.Sleep(250);
 			}
 		}
