@@ -15,11 +15,10 @@ namespace FocuserAccess
                 case Focusers.ASCOM:
                     return new ASCOMFocuser(Args[0]);
 
+                case Focusers.TheSkyX:
+                    return new TheSkyXFocuser();
+
                 default:
-                    if (Focuser == Focusers.TheSkyX)
-                    {
-                        return new TheSkyXFocuser();
-                    }
                     throw new Exception("Unknown Focuser Type");
             }
         }

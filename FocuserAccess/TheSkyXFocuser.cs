@@ -1,5 +1,5 @@
 using System;
-using STheSkyXConn = global::TheSkyXConnection;
+using TheSkyXConnection;
 namespace FocuserAccess
 {
     /// <summary>
@@ -75,9 +75,9 @@ namespace FocuserAccess
             const int microns = 10;
 
             // Limits and the current position are scaled by 10 into the same units as pos.
-            int max = STheSkyXConn.TSXConnection.TSXHardwareConnection.focMaximumLimit*microns;
-            int min = STheSkyXConn.TSXConnection.TSXHardwareConnection.focMinimumLimit * microns;
-            int cur = STheSkyXConn.TSXConnection.TSXHardwareConnection.focPosition * microns;
+            int max = TSXConnection.TSXHardwareConnection.focMaximumLimit*microns;
+            int min = TSXConnection.TSXHardwareConnection.focMinimumLimit * microns;
+            int cur = TSXConnection.TSXHardwareConnection.focPosition * microns;
 
             // The difference is divided back down to TheSkyX units and then rounded toward zero to
             // a multiple of 10. Example: pos 1500, cur 1000 gives 50, which stays 50; a result of
@@ -93,11 +93,11 @@ namespace FocuserAccess
             // Errors from TheSkyX reach the caller.
             if (delta < 0)
             {
-                STheSkyXConn.TSXConnection.TSXHardwareConnection.focMoveIn(Math.Abs(delta));
+                TSXConnection.TSXHardwareConnection.focMoveIn(Math.Abs(delta));
             }
             else
             {
-                STheSkyXConn.TSXConnection.TSXHardwareConnection.focMoveOut(Math.Abs(delta));
+                TSXConnection.TSXHardwareConnection.focMoveOut(Math.Abs(delta));
             }
         }
 
@@ -107,35 +107,35 @@ namespace FocuserAccess
             {
                 // Reading BinX probes whether the TheSkyX connection object is usable. Any
                 // exception means not connected.
-                STheSkyXConn.TSXConnection.TSXHardwareConnection.BinX.ToString();
+                TSXConnection.TSXHardwareConnection.BinX.ToString();
             }
             catch
             {
                 return false;
             }
-            if (STheSkyXConn.TSXConnection.TSXHardwareConnection.focIsConnected <= 0)
+            if (TSXConnection.TSXHardwareConnection.focIsConnected <= 0)
             {
                 return false;
             }
             // Also requires the local flag set by connectTheSkyXFocuser, so hardware that is
             // already connected still reads false until Connected is set.
-            return STheSkyXConn.TSXConnection.focConnected;
+            return TSXConnection.focConnected;
         }
 
         private void connectTheSkyXFocuser()
         {
             // The connection is restarted before connecting the focuser. Only the local flag is
             // cleared on disconnect, so the hardware stays connected.
-            STheSkyXConn.TSXConnection.RestartConnection();
-            STheSkyXConn.TSXConnection.TSXHardwareConnection.focConnect();
-            STheSkyXConn.TSXConnection.focConnected = true;
+            TSXConnection.RestartConnection();
+            TSXConnection.TSXHardwareConnection.focConnect();
+            TSXConnection.focConnected = true;
         }
 
         private void disconnectTheSkyXFocuser()
         {
             try
             {
-                STheSkyXConn.TSXConnection.focConnected = false;
+                TSXConnection.focConnected = false;
             }
             catch
             {
@@ -209,9 +209,9 @@ namespace FocuserAccess
                 }
                 // There is no moving flag here, so motion is inferred from a position change over
                 // 100 ms. Each call blocks for that long.
-                int position = STheSkyXConn.TSXConnection.TSXHardwareConnection.focPosition;
+                int position = TSXConnection.TSXHardwareConnection.focPosition;
                 System.Threading.Thread.Sleep(100);
-                return (position != STheSkyXConn.TSXConnection.TSXHardwareConnection.focPosition);
+                return (position != TSXConnection.TSXHardwareConnection.focPosition);
             }
         }
 
@@ -220,7 +220,7 @@ namespace FocuserAccess
             get
             {
                 // Scaled by 10 to match the multiplier in move.
-                return STheSkyXConn.TSXConnection.TSXHardwareConnection.focMaximumLimit* 10;
+                return TSXConnection.TSXHardwareConnection.focMaximumLimit* 10;
             }
         }
 
@@ -240,7 +240,7 @@ namespace FocuserAccess
                 {
                     throw new Exception("Focuser must be connected to get the Focuser position");
                 }
-                return STheSkyXConn.TSXConnection.TSXHardwareConnection.focPosition * 10;
+                return TSXConnection.TSXHardwareConnection.focPosition * 10;
             }
         }
 
@@ -259,7 +259,7 @@ namespace FocuserAccess
                 double focTemperature;
                 try
                 {
-                    focTemperature = STheSkyXConn.TSXConnection.TSXHardwareConnection.focTemperature;
+                    focTemperature = TSXConnection.TSXHardwareConnection.focTemperature;
                 }
                 catch
                 {
