@@ -104,28 +104,28 @@ namespace GuideCameraAccess
                 {
                     if (myASCOMCamera.ImageReady == true)
                     {
-                        string tempExpoTime;
+                        string exposureStartTime;
                         try
                         {
                             // Some drivers throw here; the current time is then used so each ready
                             // image still counts as new, once while it stays ready.
-                            tempExpoTime = myASCOMCamera.LastExposureStartTime;
+                            exposureStartTime = myASCOMCamera.LastExposureStartTime;
                         }
                         catch
                         {
                             // A fallback stamp to the second can make two images within the same
                             // second look alike, and the second is skipped.
-                            tempExpoTime = imageStillReady ? LastExpStartTime : DateTime.Now.ToString();
+                            exposureStartTime = imageStillReady ? LastExpStartTime : DateTime.Now.ToString();
                         }
                         // Determine if this is a new image or not
                         // ASCOM is supplying an image when not being instructed to do so, hence condition to check if new image before triggering the following code.
-                        if (tempExpoTime != LastExpStartTime)
+                        if (exposureStartTime != LastExpStartTime)
                         {
                             // The driver returns an object; it is cast to Array so its dimensions
                             // can be read.
                             Array tempImageArray = (Array)myASCOMCamera.ImageArray;		// needs to be cast as an ASCOM array not a .net array.
                             LastImageArray = objArrToIntArr(tempImageArray, tempImageArray.GetLength(0), tempImageArray.GetLength(1));
-                            LastExpStartTime = tempExpoTime;
+                            LastExpStartTime = exposureStartTime;
                             NewImageReady(EventArgs.Empty);
                         }
                         imageStillReady = true;

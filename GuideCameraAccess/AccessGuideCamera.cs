@@ -1,14 +1,4 @@
-using ASCOM.DriverAccess;
 using System;
-using System.Timers;
-
-using System.Collections.Concurrent;
-using System.Net.Sockets;
-using System.Net.NetworkInformation;
-
-
-using System.Web.Script.Serialization;
-
 
 namespace GuideCameraAccess
 {

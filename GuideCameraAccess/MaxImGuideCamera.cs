@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 // Used for .net replacement typelib generation of MaxIm DL
 using MaxIm;
@@ -20,7 +19,7 @@ namespace GuideCameraAccess
         }
 
         ////////////////////////////////////////////////////////////////////////////////
-        // Properites
+        // Properties
         ////////////////////////////////////////////////////////////////////////////////
         public bool Connected
         {

@@ -1,7 +1,4 @@
 using System;
-using System.Linq;
-using System.Net.Sockets;
-using System.Web.Script.Serialization;
 
 namespace GuideCameraAccess
 {
@@ -49,7 +46,7 @@ namespace GuideCameraAccess
                         phdLink = null;
                         // Dropping all subscribers on disconnect means a caller must resubscribe to
                         // ImageReady after reconnecting.
-                        if (!value) ImageReady = null;
+                        ImageReady = null;
                     }
                     // Only the flag is stored; the socket is opened lazily by the next timer tick.
                     connected = value;

@@ -53,7 +53,7 @@ namespace GuideCameraAccess
         public int height { get; set; }
         public List<double> star_pos { get; set; }
         /// <summary>
-        /// Base64 text of 16-bit pixels, decoded by getIntArrayFrom64BitString.
+        /// Base64 text of 16-bit pixels, decoded by getIntArrayFromBase64String.
         /// </summary>
         public string pixels { get; set; }
     }

@@ -27,7 +27,7 @@ namespace GuideCameraAccess
         string GetGuideImageCommand = "{\"method\": \"get_star_image\", \"params\": [32], \"id\": 1}";        // count = 1 which should be the next result with the image data.
 
         /// <summary>
-        /// Not referenced by the shown code.
+        /// Not referenced.
         /// </summary>
         internal char[] acTerminals = new char[] { ',', '}' };
         
@@ -210,10 +210,10 @@ namespace GuideCameraAccess
                             {
                                 // Any failure here, including a timeout or bad JSON, is swallowed
                                 // and that frame is skipped.
-                                string TSFResult = writeCommand(Control, Reader, GetGuideImageCommand);
+                                string imageReply = writeCommand(Control, Reader, GetGuideImageCommand);
                                 // parse the return string into the image and send only the image.
                                 JavaScriptSerializer jss = new JavaScriptSerializer();
-                                PHD2GuideImageData imageData = jss.Deserialize<PHD2GuideImageData>(TSFResult);
+                                PHD2GuideImageData imageData = jss.Deserialize<PHD2GuideImageData>(imageReply);
                                 ProcessPHD2(imageData);
                             }
                             catch
@@ -231,13 +231,13 @@ namespace GuideCameraAccess
         internal void ProcessPHD2(PHD2GuideImageData guideImageObject)
         {
             // Convert from a single dimensional array to a 2 dimensional array
-            Array testimagearray;
+            Array decodedImage;
             
             try
             {
                 // The last character of the pixel string is dropped before Base64 decoding, and
                 // width and height come from the same reply.
-                testimagearray = getIntArrayFrom64BitString(guideImageObject.result.pixels.Substring(0,guideImageObject.result.pixels.Length - 1), guideImageObject.result.width, guideImageObject.result.height);
+                decodedImage = getIntArrayFromBase64String(guideImageObject.result.pixels.Substring(0,guideImageObject.result.pixels.Length - 1), guideImageObject.result.width, guideImageObject.result.height);
             }
             catch
             {
@@ -245,7 +245,7 @@ namespace GuideCameraAccess
             }
            // The decoded array is already int[,]; this copies it element by element into a second
            // array of the same size.
-           int[,] image = objArrToIntArrStatic(testimagearray, testimagearray.GetLength(0), testimagearray.GetLength(1));
+           int[,] image = objArrToIntArrStatic(decodedImage, decodedImage.GetLength(0), decodedImage.GetLength(1));
             // we should now have a valid imagearray that we can forward to the new image ready event.
 
             NewImageReady(image);
@@ -253,12 +253,12 @@ namespace GuideCameraAccess
         }
         
         // Function to convert from the 64Base character mapping space into the values
-        internal static int[,] getIntArrayFrom64BitString(string bitData, int Xsize, int Ysize)
+        internal static int[,] getIntArrayFromBase64String(string bitData, int Xsize, int Ysize)
         {
             // Two bytes are read per pixel, so the decoded data must hold at least width*height*2
             // bytes or indexing throws.
-            var binRep = Convert.FromBase64String(bitData);		// this should be PHD2's 16 bit implementation Base64 encoded.
-            int[,] testImageArray = new int[Xsize, Ysize];
+            var pixelBytes = Convert.FromBase64String(bitData);		// this should be PHD2's 16 bit implementation Base64 encoded.
+            int[,] imageArray = new int[Xsize, Ysize];
 
             int w = 0;
             for (int c = 0; c < Xsize * Ysize * 2; c += 2)
@@ -268,9 +268,9 @@ namespace GuideCameraAccess
                 if (c > 1 && c % (Xsize * 2) == 0) w++;
                 // Pixels are little-endian 16-bit: bytes 0x34 and 0x12 give 0x34 + 0x12*256 =
                 // 4660.
-                testImageArray[(c / 2) % Xsize, w] = binRep[c] + binRep[c + 1] * 256;		// this is a bit of magic to turn the 16 bit representation into a single value
+                imageArray[(c / 2) % Xsize, w] = pixelBytes[c] + pixelBytes[c + 1] * 256;		// this is a bit of magic to turn the 16 bit representation into a single value
             }
-            return testImageArray;
+            return imageArray;
         }
 
         // Simple class to pass the connection objects and the run flag into the listening thread.
