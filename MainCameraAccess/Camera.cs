@@ -29,11 +29,11 @@ namespace MainCameraAccess
         {
             int[,] temp = new int[x, y];
 
-                for (int y2 = 0; y2 < x; y2++)
+                for (int i = 0; i < x; i++)
                 {
-                    for (int x2 = 0; x2 < y; x2++)
+                    for (int j = 0; j < y; j++)
                     {
-                        temp[y2, x2] = Convert.ToInt32(arr.GetValue(y2, x2));
+                        temp[i, j] = Convert.ToInt32(arr.GetValue(i, j));
                     }
                 }
             

@@ -239,7 +239,7 @@ namespace MainCameraAccess
         /// </summary>
         private bool IsConnected()
         {
-            bool TempConnected;
+            bool linkEnabled;
 
             // See if the interface is created.
             if (MaxImConnection.MaxImConnection.MaxImMainCameraConnectionAccess != null)
@@ -247,7 +247,7 @@ namespace MainCameraAccess
                 try
                 {
                     // We have an interface so lets' see if it is functional.
-                    TempConnected = MaxImConnection.MaxImConnection.MaxImMainCameraConnectionAccess.LinkEnabled;
+                    linkEnabled = MaxImConnection.MaxImConnection.MaxImMainCameraConnectionAccess.LinkEnabled;
                 }
                 catch
                 {
@@ -262,7 +262,7 @@ namespace MainCameraAccess
                 return false;
             }
 
-            return TempConnected;
+            return linkEnabled;
         }
 
         /// <summary>
@@ -276,11 +276,11 @@ namespace MainCameraAccess
                 return;
             }
 
-            if (e == (short)0 /* 0 = TakeImageStart 1 = TakeImageEnd*/)
+            if (e == 0 /* 0 = TakeImageStart 1 = TakeImageEnd*/)
             {
                 NewImageStarted(EventArgs.Empty);
             }
-            else if (e == (short)1)
+            else if (e == 1)
             {
                 NewImageFinished(EventArgs.Empty);
             }
