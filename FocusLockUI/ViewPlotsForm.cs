@@ -69,7 +69,7 @@ namespace FocusLockUI
                 
             }
 
-            foreach (var series in sharpLockLibrary.getReleativeRoundnessPlot().Series)
+            foreach (var series in sharpLockLibrary.getRelativeRoundnessPlot().Series)
             {
                 FocusLockPlot.Series.Add(series);
             }

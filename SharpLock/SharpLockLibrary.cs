@@ -13,29 +13,29 @@ namespace SharpLock
     {
         #region SharpLock Class Public Declarations
 
-        static Chart ReleativeRoundnessPlot;
+        static Chart RelativeRoundnessPlot;
         static Chart PositionPlot;
 
         const Int32 HistoryLengthShortPlot = 100;
         const Int32 HistoryLengthLongPlot = 1000;
 
         const Double BiasCorrectionFactorSTD = 1.128;
-        const Int32 DefferCorrectionMaxCount = 3;
+        const Int32 DeferCorrectionMaxCount = 3;
         const Double MinimumSNR = 6;
         const Double ImageNoiseFloorSTDFactor = 3.5;  // Noise floor above image average background
         const Double NoiseSTDEstimatorBiasCorrection = 1.48;
-        const Int32 InitialStatisticLength = 10;     //Frames necessary to estiamte rough average and STD
+        const Int32 InitialStatisticLength = 10;     //Frames necessary to estimate rough average and STD
         const Double AbsoluteRoundnessStatisticsFactor = 16;
         const Double RoundnessChangePerFocuserStepFightingEffectFactor = 1.3;
 
         private static FocuserAccess.IFocuser myFocuser;  
-        Double ReferenceRelativeRoudnessValue = Properties.Settings.Default.RelativeRoundnessOffset;
+        Double ReferenceRelativeRoundnessValue = Properties.Settings.Default.RelativeRoundnessOffset;
         // declarations
         // MinorAngle=MajorAngle+HalfPi;
         Double TimeConstantValue;
         Double PoleValue;
-        Double AverageRelativeRoudnessValue;
-        Double AverageAbsoluteRoudnessValue;
+        Double AverageRelativeRoundnessValue;
+        Double AverageAbsoluteRoundnessValue;
         Double ReferenceRelativeRoundnessAngleValue;
         Double RelativeRoundnessValue;
         Int32 GuiderFrame;
@@ -59,7 +59,7 @@ namespace SharpLock
         Double AbsoluteRoundnessSTD;
         Double AbsoluteRoundnessMean;
         Boolean RelativeRoundnessStatisticsReady;
-        Int32 DefferCorrectionCounter;
+        Int32 DeferCorrectionCounter;
         Int32 HistoryLength = HistoryLengthShortPlot;
         Int32 BacklashValue;
         Double StopGapValue;
@@ -74,7 +74,7 @@ namespace SharpLock
         Double StepSizeValue;
         #endregion
 
-        #region SahrpLock Variables Declarations
+        #region SharpLock Variables Declarations
         // external variable declaration
         Boolean Start;
         Boolean Stop;
@@ -110,7 +110,7 @@ namespace SharpLock
             Properties.Settings.Default.Log = true; //We always log data in case remote application crashes on large guide star
         }
 
-        // SHarpLock guider analysis function
+        // SharpLock guider analysis function
         void SM_EigenSystem(Double XVar, Double YVar, Double XYCov, out Double[] Evec1, out Double[] Evec2, out Double Ev1, out Double Ev2, out Double Angle)
         {
             Double e;
@@ -604,8 +604,8 @@ namespace SharpLock
             AbsoluteRoundness = AbsoluteRoundnessValue;
             // Single-pole low-pass with PoleValue = exp(-1/TimeConstant). Example: a time constant
             // of 10 gives a pole of about 0.905, so each frame contributes about 9.5%.
-            AverageAbsoluteRoudnessValue = PoleValue * AverageAbsoluteRoudnessValue + (1 - PoleValue) * AbsoluteRoundnessValue;
-            AverageAbsoluteRoundness = AverageAbsoluteRoudnessValue;
+            AverageAbsoluteRoundnessValue = PoleValue * AverageAbsoluteRoundnessValue + (1 - PoleValue) * AbsoluteRoundnessValue;
+            AverageAbsoluteRoundness = AverageAbsoluteRoundnessValue;
 
             // The reference angle is reread from settings every frame, so a change made through
             // setReferenceRelativeRoundnessAngleValue takes effect on the next frame.
@@ -640,7 +640,7 @@ namespace SharpLock
             // Relative roundness is the signed percentage difference of the STDs along the
             // reference axis and its perpendicular, minus the stored reference roundness and the
             // user offset, so that zero means in focus.
-            RelativeRoundnessValue = ((VarX - VarY) / (VarX + VarY)) * 100 - (ReferenceRelativeRoudnessValue + OffsetReferenceValue);
+            RelativeRoundnessValue = ((VarX - VarY) / (VarX + VarY)) * 100 - (ReferenceRelativeRoundnessValue + OffsetReferenceValue);
             if (double.IsNaN(RelativeRoundnessValue))
             {
                 RelativeRoundnessValue = 0;
@@ -658,33 +658,33 @@ namespace SharpLock
             // over at frame 10, and a pole of 0.5 hands over at frame 2.
             if (GuiderFrame < InitialStatisticLength && AveragingWeight <= PoleValue) //Failsafe in case time constant was modified...
             {
-                DefferCorrectionCounter = 0;
-                AverageRelativeRoudnessValue = AveragingWeight * AverageRelativeRoudnessValue + (1 - AveragingWeight) * RelativeRoundnessValue;
-                RelativeRoundnessSTD = AveragingWeight * RelativeRoundnessSTD + (1 - AveragingWeight) * Math.Abs(RelativeRoundnessValue - AverageRelativeRoudnessValue) * BiasCorrectionFactorSTD;
+                DeferCorrectionCounter = 0;
+                AverageRelativeRoundnessValue = AveragingWeight * AverageRelativeRoundnessValue + (1 - AveragingWeight) * RelativeRoundnessValue;
+                RelativeRoundnessSTD = AveragingWeight * RelativeRoundnessSTD + (1 - AveragingWeight) * Math.Abs(RelativeRoundnessValue - AverageRelativeRoundnessValue) * BiasCorrectionFactorSTD;
             }
             else
             {
-                ///Deffered correction algorithm!!
+                ///Deferred correction algorithm!!
                 RelativeRoundnessStatisticsReady = true;
                 
                 //Was the newly calculated roundness a reasonable offset from previous samples?
                 //also: ==> InitialStatisticLength to 10 for relatively large number of represented frames
                 //which will result in very smooth tracking ==> recommend 10.0f (about +/-3%)
                 //as an compensation level as by default...
-                if (Math.Abs(RelativeRoundnessValue - AverageRelativeRoudnessValue) / RelativeRoundnessSTD <= 
-                    RelativeRoundnessLimitFactor || DefferCorrectionCounter >= DefferCorrectionMaxCount)                
+                if (Math.Abs(RelativeRoundnessValue - AverageRelativeRoundnessValue) / RelativeRoundnessSTD <= 
+                    RelativeRoundnessLimitFactor || DeferCorrectionCounter >= DeferCorrectionMaxCount)                
                 {
                     //We also start subtracting from the deffered chance of repeated differing values
-                    DefferCorrectionCounter--;
-                    if (DefferCorrectionCounter <= 0)
+                    DeferCorrectionCounter--;
+                    if (DeferCorrectionCounter <= 0)
                     {
-                        DefferCorrectionCounter = 0;
+                        DeferCorrectionCounter = 0;
                     }
 
                     // So the difference with the average is still tiny, or we have been screwed up three times in a row;
                     // So we accept that we should change our mildly filtered representation of average roundness;                    
-                    AverageRelativeRoudnessValue = PoleValue * AverageRelativeRoudnessValue + (1 - PoleValue) * RelativeRoundnessValue;
-                    RelativeRoundnessSTD = RelativeRoundnessSTD = PoleValue * RelativeRoundnessSTD + (1 - PoleValue) * Math.Abs(RelativeRoundnessValue - AverageRelativeRoudnessValue) * BiasCorrectionFactorSTD;
+                    AverageRelativeRoundnessValue = PoleValue * AverageRelativeRoundnessValue + (1 - PoleValue) * RelativeRoundnessValue;
+                    RelativeRoundnessSTD = RelativeRoundnessSTD = PoleValue * RelativeRoundnessSTD + (1 - PoleValue) * Math.Abs(RelativeRoundnessValue - AverageRelativeRoundnessValue) * BiasCorrectionFactorSTD;
                 }
                 else	// The newly measured roundness was too different from the average, this is probably due to a PE portion/stormy seeing...
                 {
@@ -693,31 +693,31 @@ namespace SharpLock
                     /// We still filter a little bit the value; If measurement goes wild this will absorb a little bit of the smaller measurement interval
                     //If the change happens very rapidly the computed results will be absolute and only reflect
                     //the instantaneous measurement, because of pole of zero there.
-                    AverageRelativeRoudnessValue = PoleValue * AverageRelativeRoudnessValue + (1 - PoleValue) * RelativeRoundnessValue;
-                    RelativeRoundnessSTD = RelativeRoundnessSTD = PoleValue * RelativeRoundnessSTD + (1 - PoleValue) * Math.Abs(RelativeRoundnessValue - AverageRelativeRoudnessValue) * BiasCorrectionFactorSTD;
+                    AverageRelativeRoundnessValue = PoleValue * AverageRelativeRoundnessValue + (1 - PoleValue) * RelativeRoundnessValue;
+                    RelativeRoundnessSTD = RelativeRoundnessSTD = PoleValue * RelativeRoundnessSTD + (1 - PoleValue) * Math.Abs(RelativeRoundnessValue - AverageRelativeRoundnessValue) * BiasCorrectionFactorSTD;
 
 
                     // Only moderate outliers, within 3x CompLevel sigma, count toward acceptance;
                     // a wild value resets the counter, treating it as a glitch rather than a
                     // trend.
-                    if (Math.Abs(RelativeRoundnessValue - AverageRelativeRoudnessValue) / RelativeRoundnessSTD <= RelativeRoundnessLimitFactor * DefferCorrectionMaxCount)
+                    if (Math.Abs(RelativeRoundnessValue - AverageRelativeRoundnessValue) / RelativeRoundnessSTD <= RelativeRoundnessLimitFactor * DeferCorrectionMaxCount)
                     {
-                        DefferCorrectionCounter++; ///let's hope the next measurement will bring the average value back up...						
+                        DeferCorrectionCounter++; ///let's hope the next measurement will bring the average value back up...						
                     }
                     else
                     {
-                        DefferCorrectionCounter = 0;
+                        DeferCorrectionCounter = 0;
                     }
                     //and then we decide that we're going to use a maximumlimit value for the roundness change,
                     //to represent the change with a (say) two sigma value, we won't switch when our absolute value of 2(AVERAGE-Measurement) > sigma.
 
-                    if (RelativeRoundnessValue > AverageRelativeRoudnessValue + (RelativeRoundnessLimitFactor + 1) * RelativeRoundnessSTD) //upper limit..
+                    if (RelativeRoundnessValue > AverageRelativeRoundnessValue + (RelativeRoundnessLimitFactor + 1) * RelativeRoundnessSTD) //upper limit..
                     {
-                        RelativeRoundnessValue = AverageRelativeRoudnessValue + (RelativeRoundnessLimitFactor + 1) * RelativeRoundnessSTD;  //upper limit
+                        RelativeRoundnessValue = AverageRelativeRoundnessValue + (RelativeRoundnessLimitFactor + 1) * RelativeRoundnessSTD;  //upper limit
                     }
-                    if (RelativeRoundnessValue < AverageRelativeRoudnessValue - (RelativeRoundnessLimitFactor + 1) * RelativeRoundnessSTD)
+                    if (RelativeRoundnessValue < AverageRelativeRoundnessValue - (RelativeRoundnessLimitFactor + 1) * RelativeRoundnessSTD)
                     {
-                        RelativeRoundnessValue = AverageRelativeRoudnessValue - (RelativeRoundnessLimitFactor + 1) * RelativeRoundnessSTD;  //lower limit				                            
+                        RelativeRoundnessValue = AverageRelativeRoundnessValue - (RelativeRoundnessLimitFactor + 1) * RelativeRoundnessSTD;  //lower limit				                            
                     }
                 }
             }
@@ -740,7 +740,7 @@ namespace SharpLock
             Int32 tempFocuserPosition = myFocuser.Position;
             FocuserPositionValue = tempFocuserPosition;
 
-            AverageRelativeRoundness = AverageRelativeRoudnessValue;            
+            AverageRelativeRoundness = AverageRelativeRoundnessValue;            
 
             //Focuser control; 
 
@@ -751,8 +751,8 @@ namespace SharpLock
 
                     // The same acceptance test as the filter above decides whether this frame may
                     // move the focuser; otherwise no move is made this frame.
-                    if (Math.Abs(RelativeRoundnessValue - AverageRelativeRoudnessValue) / RelativeRoundnessSTD <= 
-                        RelativeRoundnessLimitFactor||DefferCorrectionCounter >= DefferCorrectionMaxCount)                    
+                    if (Math.Abs(RelativeRoundnessValue - AverageRelativeRoundnessValue) / RelativeRoundnessSTD <= 
+                        RelativeRoundnessLimitFactor||DeferCorrectionCounter >= DeferCorrectionMaxCount)                    
                     {
                         FocuserCorrection = 0;
                         // Correction in steps = -Kc x relative roundness. Kc = (1-pole)/Ks, so
@@ -783,7 +783,7 @@ namespace SharpLock
 
                     // Dead band: no move while the averaged roundness is within +/- StopGap, which
                     // prevents hunting around focus.
-                    if (Math.Abs(AverageRelativeRoudnessValue) <= StopGapValue)
+                    if (Math.Abs(AverageRelativeRoundnessValue) <= StopGapValue)
                     {
                         FocuserCorrection = 0;
                     }
@@ -878,17 +878,17 @@ namespace SharpLock
 
                 FocuserPositionHistory[HistoryIndex - 1] = FocuserPositionValue;
                 RelativeRoundnessHistory[HistoryIndex - 1] = RelativeRoundnessValue;
-                AverageRelativeRoundnessHistory[HistoryIndex - 1] = AverageRelativeRoudnessValue;
-                RelativeRoundnessMinLimitHistory[HistoryIndex - 1] = AverageRelativeRoudnessValue - RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
-                RelativeRoundnessMaxLimitHistory[HistoryIndex - 1] = AverageRelativeRoudnessValue + RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
+                AverageRelativeRoundnessHistory[HistoryIndex - 1] = AverageRelativeRoundnessValue;
+                RelativeRoundnessMinLimitHistory[HistoryIndex - 1] = AverageRelativeRoundnessValue - RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
+                RelativeRoundnessMaxLimitHistory[HistoryIndex - 1] = AverageRelativeRoundnessValue + RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
             } 
             else
             {                
                 FocuserPositionHistory[HistoryIndex] = FocuserPositionValue;
                 RelativeRoundnessHistory[HistoryIndex] = RelativeRoundnessValue;
-                AverageRelativeRoundnessHistory[HistoryIndex] = AverageRelativeRoudnessValue;
-                RelativeRoundnessMinLimitHistory[HistoryIndex] = AverageRelativeRoudnessValue - RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
-                RelativeRoundnessMaxLimitHistory[HistoryIndex] = AverageRelativeRoudnessValue + RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
+                AverageRelativeRoundnessHistory[HistoryIndex] = AverageRelativeRoundnessValue;
+                RelativeRoundnessMinLimitHistory[HistoryIndex] = AverageRelativeRoundnessValue - RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
+                RelativeRoundnessMaxLimitHistory[HistoryIndex] = AverageRelativeRoundnessValue + RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
                 HistoryIndex = HistoryIndex + 1;
             }
 
@@ -1040,7 +1040,7 @@ namespace SharpLock
             {
                 if (ImageSNR > MinimumSNR || Properties.Settings.Default.IgnoreLowSNR)
                 {
-                    if (Math.Abs(AverageRelativeRoudnessValue) <= StopGapValue)
+                    if (Math.Abs(AverageRelativeRoundnessValue) <= StopGapValue)
                     {
                         FocuserCorrection = 0;
                     }
@@ -1121,17 +1121,17 @@ namespace SharpLock
 
                 FocuserPositionHistory[HistoryIndex - 1] = FocuserPositionValue;
                 RelativeRoundnessHistory[HistoryIndex - 1] = RelativeRoundnessValue;
-                AverageRelativeRoundnessHistory[HistoryIndex - 1] = AverageRelativeRoudnessValue;
-                RelativeRoundnessMinLimitHistory[HistoryIndex - 1] = AverageRelativeRoudnessValue - RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
-                RelativeRoundnessMaxLimitHistory[HistoryIndex - 1] = AverageRelativeRoudnessValue + RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
+                AverageRelativeRoundnessHistory[HistoryIndex - 1] = AverageRelativeRoundnessValue;
+                RelativeRoundnessMinLimitHistory[HistoryIndex - 1] = AverageRelativeRoundnessValue - RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
+                RelativeRoundnessMaxLimitHistory[HistoryIndex - 1] = AverageRelativeRoundnessValue + RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
             }
             else
             {
                 FocuserPositionHistory[HistoryIndex] = FocuserPositionValue;
                 RelativeRoundnessHistory[HistoryIndex] = RelativeRoundnessValue;
-                AverageRelativeRoundnessHistory[HistoryIndex] = AverageRelativeRoudnessValue;
-                RelativeRoundnessMinLimitHistory[HistoryIndex] = AverageRelativeRoudnessValue - RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
-                RelativeRoundnessMaxLimitHistory[HistoryIndex] = AverageRelativeRoudnessValue + RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
+                AverageRelativeRoundnessHistory[HistoryIndex] = AverageRelativeRoundnessValue;
+                RelativeRoundnessMinLimitHistory[HistoryIndex] = AverageRelativeRoundnessValue - RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
+                RelativeRoundnessMaxLimitHistory[HistoryIndex] = AverageRelativeRoundnessValue + RelativeRoundnessLimitFactor * RelativeRoundnessSTD;
                 HistoryIndex = HistoryIndex + 1;
             }
         }
@@ -1159,11 +1159,11 @@ namespace SharpLock
             try
             {
                 FocuserPositionValue = 0;
-                // PositionPlot and ReleativeRoundnessPlot are static and created in
+                // PositionPlot and RelativeRoundnessPlot are static and created in
                 // InitializeComponents, so this must run after it; the constructors keep that
                 // order.
                 PositionPlot.ResetAutoValues();
-                ReleativeRoundnessPlot.ResetAutoValues(); 
+                RelativeRoundnessPlot.ResetAutoValues(); 
 
                 if (Properties.Settings.Default.LongPlotOptionSelection)
                 {
@@ -1178,14 +1178,14 @@ namespace SharpLock
                 for (Int32 Indexj = 1; Indexj <= HistoryLength; Indexj++)
                 {
                     PositionPlot.Series["Position"].Points.AddY( 0 );                        
-                    ReleativeRoundnessPlot.Series["Current"].Points.AddY( 0 );
-                    ReleativeRoundnessPlot.Series["Average"].Points.AddY( 0 );
-                    ReleativeRoundnessPlot.Series["Maximum"].Points.AddY( 0 );
-                    ReleativeRoundnessPlot.Series["Minimum"].Points.AddY( 0 );
+                    RelativeRoundnessPlot.Series["Current"].Points.AddY( 0 );
+                    RelativeRoundnessPlot.Series["Average"].Points.AddY( 0 );
+                    RelativeRoundnessPlot.Series["Maximum"].Points.AddY( 0 );
+                    RelativeRoundnessPlot.Series["Minimum"].Points.AddY( 0 );
                 }
 
                 PositionPlot.ResetAutoValues();
-                ReleativeRoundnessPlot.ResetAutoValues(); 
+                RelativeRoundnessPlot.ResetAutoValues(); 
 
                 HistoryIndex = 0;
 
@@ -1385,7 +1385,7 @@ namespace SharpLock
             {                
                 CalibrationInProgress = true;
                 FocuserCalibrationPosition = myFocuser.Position;
-                AbsoluteRoundnessCalibration = AverageAbsoluteRoudnessValue;
+                AbsoluteRoundnessCalibration = AverageAbsoluteRoundnessValue;
                 CalibrationFrameNumber = GuiderFrame;
                 Start = false;
                 Stop = false;
@@ -1422,7 +1422,7 @@ namespace SharpLock
                     // Ks = change in averaged absolute roundness per step. Example: roundness
                     // rising from 5 to 15 over 200 steps gives 0.05, which becomes 0.065 after the
                     // 1.3 factor.
-                    KsValue = (AverageAbsoluteRoudnessValue - AbsoluteRoundnessCalibration) / StepCalibration; 
+                    KsValue = (AverageAbsoluteRoundnessValue - AbsoluteRoundnessCalibration) / StepCalibration; 
 
                     KsValue = KsValue * RoundnessChangePerFocuserStepFightingEffectFactor; 
 
@@ -1564,9 +1564,9 @@ namespace SharpLock
         }
 
         // getter of roundness plot data point
-        internal Chart getReleativeRoundnessPlot()
+        internal Chart getRelativeRoundnessPlot()
         {
-            return ReleativeRoundnessPlot;
+            return RelativeRoundnessPlot;
         }
 
         // getter of history index
@@ -1737,24 +1737,24 @@ namespace SharpLock
                         "Warning: Large relative roundness value",
                         MessageBoxButtons.YesNo) == DialogResult.Yes)
                     {
-                        ReferenceRelativeRoudnessValue = TempRefRoundness;
+                        ReferenceRelativeRoundnessValue = TempRefRoundness;
                         // Applying the offset to the current value and to the average at once
                         // avoids a step in the filtered signal. The offset is stored in
                         // RelativeRoundnessOffset and subtracted every frame in AnalyseMatrix.
                         RelativeRoundnessValue = RelativeRoundnessValue - TempRefRoundness;
-                        AverageRelativeRoudnessValue = RelativeRoundnessValue;
+                        AverageRelativeRoundnessValue = RelativeRoundnessValue;
 
-                        Properties.Settings.Default.RelativeRoundnessOffset = ReferenceRelativeRoudnessValue;
+                        Properties.Settings.Default.RelativeRoundnessOffset = ReferenceRelativeRoundnessValue;
                         Properties.Settings.Default.Save();
                     }
                 }
                 else
                 {
-                    ReferenceRelativeRoudnessValue = TempRefRoundness;
+                    ReferenceRelativeRoundnessValue = TempRefRoundness;
                     RelativeRoundnessValue = RelativeRoundnessValue - TempRefRoundness;
-                    AverageRelativeRoudnessValue = RelativeRoundnessValue;
+                    AverageRelativeRoundnessValue = RelativeRoundnessValue;
 
-                    Properties.Settings.Default.RelativeRoundnessOffset = ReferenceRelativeRoudnessValue;
+                    Properties.Settings.Default.RelativeRoundnessOffset = ReferenceRelativeRoundnessValue;
                     Properties.Settings.Default.Save();
                 }
             }
@@ -1767,8 +1767,8 @@ namespace SharpLock
                     "Warning: Reset of reference relative roundness",
                     MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
-                ReferenceRelativeRoudnessValue = 0;
-                Properties.Settings.Default.RelativeRoundnessOffset = ReferenceRelativeRoudnessValue;
+                ReferenceRelativeRoundnessValue = 0;
+                Properties.Settings.Default.RelativeRoundnessOffset = ReferenceRelativeRoundnessValue;
                 Properties.Settings.Default.Save();
             }
         }
@@ -1876,21 +1876,21 @@ namespace SharpLock
             Series Position = new Series();
             Title Title2 = new Title();
             // The charts are static, so a second instance replaces the charts of the first.
-            ReleativeRoundnessPlot = new Chart();
+            RelativeRoundnessPlot = new Chart();
             PositionPlot = new Chart();
-            ((System.ComponentModel.ISupportInitialize)(ReleativeRoundnessPlot)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(RelativeRoundnessPlot)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(PositionPlot)).BeginInit();
             
             // RelativeRoundnessPlot
-            ReleativeRoundnessPlot.BackColor = SystemColors.Control;
+            RelativeRoundnessPlot.BackColor = SystemColors.Control;
             ChartArea1.AxisY.IsStartedFromZero = false;
             ChartArea1.Name = "ChartArea1";
-            ReleativeRoundnessPlot.ChartAreas.Add(ChartArea1);
+            RelativeRoundnessPlot.ChartAreas.Add(ChartArea1);
             Legend1.LegendStyle = LegendStyle.Column;
             Legend1.Name = "Legend1";
-            ReleativeRoundnessPlot.Legends.Add(Legend1);
-            ReleativeRoundnessPlot.Location = new Point(3, 541);
-            ReleativeRoundnessPlot.Name = "ReleativeRoundnessPlot";            
+            RelativeRoundnessPlot.Legends.Add(Legend1);
+            RelativeRoundnessPlot.Location = new Point(3, 541);
+            RelativeRoundnessPlot.Name = "ReleativeRoundnessPlot";            
             
             //Plots Data-RelativeRoundness
             Current.BorderWidth = 3;
@@ -1920,17 +1920,17 @@ namespace SharpLock
             Minimum.Legend = "Legend1";
             Minimum.Name = "Minimum";
 
-            ReleativeRoundnessPlot.Series.Add(Current);
-            ReleativeRoundnessPlot.Series.Add(Average);
-            ReleativeRoundnessPlot.Series.Add(Maximum);
-            ReleativeRoundnessPlot.Series.Add(Minimum);
-            ReleativeRoundnessPlot.Size = new System.Drawing.Size(784, HistoryLengthShortPlot);
-            ReleativeRoundnessPlot.TabIndex = 23;
-            ReleativeRoundnessPlot.Text = "Relative Roundness verse guider frame number";
+            RelativeRoundnessPlot.Series.Add(Current);
+            RelativeRoundnessPlot.Series.Add(Average);
+            RelativeRoundnessPlot.Series.Add(Maximum);
+            RelativeRoundnessPlot.Series.Add(Minimum);
+            RelativeRoundnessPlot.Size = new System.Drawing.Size(784, HistoryLengthShortPlot);
+            RelativeRoundnessPlot.TabIndex = 23;
+            RelativeRoundnessPlot.Text = "Relative Roundness verse guider frame number";
             Title1.Docking = Docking.Left;
             Title1.Name = "Relative Roundness versus guider camera frame number";
             Title1.Text = "Relative\\n roundness [%]";
-            ReleativeRoundnessPlot.Titles.Add(Title1);
+            RelativeRoundnessPlot.Titles.Add(Title1);
 
                       
             // PostionPlot
@@ -1965,7 +1965,7 @@ namespace SharpLock
             Title2.Text = "Focuser [step]";
             PositionPlot.Titles.Add(Title2);          
 
-            ((System.ComponentModel.ISupportInitialize)(ReleativeRoundnessPlot)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(RelativeRoundnessPlot)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(PositionPlot)).EndInit();
         }
     }
