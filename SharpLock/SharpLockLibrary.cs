@@ -1274,7 +1274,7 @@ namespace SharpLock
         {
             myFocuser = tempFocuser;
 
-            String Temp = "0.0";
+            String stepSizeText = "0.0";
 
             FocuserPositionValue = 0;
             PositionPlot.Series["Position"].Points.Clear();
@@ -1300,33 +1300,33 @@ namespace SharpLock
                             "Information: Focuser step size not available",
                             MessageBoxButtons.YesNo) == DialogResult.Yes)
                         {
-                            Temp = Microsoft.VisualBasic.Interaction.InputBox(
+                            stepSizeText = Microsoft.VisualBasic.Interaction.InputBox(
                                 "Focuser step size [Micron/step]",
                                 "Please provide the focuser step size in micron per step", "0.0");
 
-                            if (Temp == "")
+                            if (stepSizeText == "")
                             {
-                                Temp = "0.0";
+                                stepSizeText = "0.0";
                             }
 
                             // The loop repeats until the text parses. An empty reply (Cancel)
                             // counts as 0.0, as above, so the user can leave it.
-                            while (double.TryParse(Temp, out _) == false)
+                            while (double.TryParse(stepSizeText, out _) == false)
                             {
                                 MessageBox.Show(
                                     "This is not a valid number, please try again",
                                     "Error: Invalid step size");
-                                Temp = Microsoft.VisualBasic.Interaction.InputBox(
+                                stepSizeText = Microsoft.VisualBasic.Interaction.InputBox(
                                     "Focuser step size (micron per step)", "Step size [micron/step]:", "0.0");
-                                if (Temp == "")
+                                if (stepSizeText == "")
                                 {
-                                    Temp = "0.0";
+                                    stepSizeText = "0.0";
                                 }
                             }
 
-                            if (Convert.ToDouble(Temp) > 0)
+                            if (Convert.ToDouble(stepSizeText) > 0)
                             {
-                                StepSizeValue = Convert.ToDouble(Temp);
+                                StepSizeValue = Convert.ToDouble(stepSizeText);
                             }
                             else
                             {
