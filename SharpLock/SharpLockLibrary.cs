@@ -242,8 +242,8 @@ namespace SharpLock
             Double XYDev;
             Double PixelThreshold;
             Double DistMax;
-            Double Temp1;
-            Double Temp2;
+            Double EigenValue1;
+            Double EigenValue2;
             Double AveragingWeight;
             // The median of the sorted pixels is taken as the background level, so a star covering
             // under half the frame does not lift it. Example: 10,000 pixels gives index 5,000 of
@@ -256,8 +256,7 @@ namespace SharpLock
 
             //getting mean and STD of all values
             ImageMean = 0;
-            Array
-.Sort(FlattenGuideImage);
+            Array.Sort(FlattenGuideImage);
             // FlattenGuideImage is sorted in place, so the caller's copy loses its pixel order; it
             // must not be reused as an image after this call.
             ImageMean = FlattenGuideImage[NoiseFloorAdjustedTotalPixelSize];
@@ -539,7 +538,7 @@ namespace SharpLock
             // Secomd order moments around centroid of light (using expression involving variance, correlation coefficient)
 	        // Eigen values of the squared standard dev of the spectral energy distribution are the Major/Minor squared axis
 	        // Eigen vector(s) angular position = direction of stretch
-            SM_EigenSystem(xc2, yc2, xSum, out EigenVec1, out EigenVec2, out Temp1, out Temp2, out MajorAngleValue);
+            SM_EigenSystem(xc2, yc2, xSum, out EigenVec1, out EigenVec2, out EigenValue1, out EigenValue2, out MajorAngleValue);
             MajorAngle = MajorAngleValue;
             HalfPi = Math.PI / 2;
 
