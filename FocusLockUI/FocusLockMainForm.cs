@@ -29,7 +29,7 @@ namespace FocusLockUI
     {
         private static SharpLockLibrary sharpLockLibrary;
         private double AutoCalibrationStartValue = 5.0f;
-        private bool BallonAlertDisplayed;
+        private bool BalloonAlertDisplayed;
         private State CurrentState;
         private FocuserControl focuserControl;
         private double FrameCount;
@@ -1616,7 +1616,7 @@ namespace FocusLockUI
                         if (sharpLockLibrary.getSNR() > 20)
                         {
                             SNRStatus.BackColor = Color.Green;
-                            BallonAlertDisplayed = false;
+                            BalloonAlertDisplayed = false;
                         }
                         else if (sharpLockLibrary.getSNR() > 10)
                         {
@@ -1625,10 +1625,10 @@ namespace FocusLockUI
                         else
                         {
                             SNRStatus.BackColor = Color.Red;
-                            if (!BallonAlertDisplayed && (sharpLockLibrary.getSNR() != 0))
+                            if (!BalloonAlertDisplayed && (sharpLockLibrary.getSNR() != 0))
                             {
                                 Displaynotify("FocusLock Alert", "Warning, very low SNR.");
-                                BallonAlertDisplayed = true;
+                                BalloonAlertDisplayed = true;
                             }
                         }
                     }
@@ -1738,51 +1738,50 @@ namespace FocusLockUI
             Int32 min = 256*256*10;
             Int32 CameraXsize;
             Int32 CameraYsize;
-            Int32 intensity;
-            System.Array XX;
-            System.Array YY;
+            Int32 totalPixels;
+            System.Array xProfile;
+            System.Array yProfile;
             Double[] flattenImage;
-            Int32[,] tmpImage = image;
             CameraXsize = image.GetLength(0);
             CameraYsize = image.GetLength(1);
             try
             {
-                intensity = CameraXsize*CameraYsize;
-                XX = Array.CreateInstance(typeof (Double), CameraXsize);
-                YY = Array.CreateInstance(typeof (Double), CameraYsize);
-                flattenImage = new Double[intensity];
+                totalPixels = CameraXsize*CameraYsize;
+                xProfile = Array.CreateInstance(typeof (Double), CameraXsize);
+                yProfile = Array.CreateInstance(typeof (Double), CameraYsize);
+                flattenImage = new Double[totalPixels];
                 max = 0;
                 // The minimum starts far above any 16-bit pixel value, so the first pixel always
                 // replaces it.
                 min = 65535*100;
                 for (Int32 i = 0; i < CameraXsize; i++)
                 {
-                    // The profiles are zero-filled here. YY is filled only on the first column
+                    // The profiles are zero-filled here. yProfile is filled only on the first column
                     // pass (i == 0), so each entry is set exactly once.
-                    XX.SetValue(0, i);
+                    xProfile.SetValue(0, i);
                     for (Int32 j = 0; j < CameraYsize; j++)
                     {
                         if (i == 0)
                         {
-                            YY.SetValue(0, j);
+                            yProfile.SetValue(0, j);
                         }
 
-                        if (tmpImage[i, j] > max)
+                        if (image[i, j] > max)
                         {
-                            max = tmpImage[i, j];
+                            max = image[i, j];
                         }
 
-                        if (tmpImage[i, j] < min)
+                        if (image[i, j] < min)
                         {
-                            min = tmpImage[i, j];
+                            min = image[i, j];
                         }
                         // The image is flattened with x varying fastest. With CameraXsize 4, pixel
                         // (1,2) goes to index 1 + 2*4 = 9.
-                        flattenImage[i + (j*CameraXsize)] = Convert.ToDouble(tmpImage.GetValue(i, j));
+                        flattenImage[i + (j*CameraXsize)] = Convert.ToDouble(image.GetValue(i, j));
                     }
                 }
 
-                ImageData data = new ImageData(tmpImage, XX, YY, flattenImage, intensity, CameraXsize, CameraYsize, max, min);
+                ImageData data = new ImageData(image, xProfile, yProfile, flattenImage, totalPixels, CameraXsize, CameraYsize, max, min);
                 return data;
             }
             catch

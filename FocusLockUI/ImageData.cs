@@ -146,10 +146,7 @@ namespace FocusLockUI
 
         }
 
-        /// <summary>
-        /// Argument a sets MaxVal and argument i sets MinVal, in that order.
-        /// </summary>
-        internal ImageData(int[,] image, System.Array xGuideImageProfile, System.Array yGuideImageProfile, double[] flattenGuideImage, int imageTotalPixelSize, int cameraXsize, int cameraYsize,int a, int i)
+        internal ImageData(int[,] image, System.Array xGuideImageProfile, System.Array yGuideImageProfile, double[] flattenGuideImage, int imageTotalPixelSize, int cameraXsize, int cameraYsize,int maxVal, int minVal)
         {
 
             myLastImage = image;
@@ -159,8 +156,8 @@ namespace FocusLockUI
             ImageTotalPixelSize = imageTotalPixelSize;
             CameraXsize = cameraXsize;
             CameraYsize = cameraYsize;
-            MaxVal = a;
-            MinVal = i;
+            MaxVal = maxVal;
+            MinVal = minVal;
 
         }
 
