@@ -319,18 +319,17 @@ namespace FocusLockUI
                     try
                     {
                         // The main camera reuses the guide camera's name and mode. TryParse leaves
-                        // giType at its default when CameraMode does not name a MainCameras value,
+                        // mainCameraType at its default when CameraMode does not name a MainCameras value,
                         // and the result is ignored.
-                        string[] strId2 = { Settings.Default.CameraName };
-                        MainCameras giType;
-                        Enum.TryParse(Settings.Default.CameraMode, out giType);
+                        MainCameras mainCameraType;
+                        Enum.TryParse(Settings.Default.CameraMode, out mainCameraType);
                         // The main camera is opened only for focusing between exposures, and only
                         // through MaxIm or TheSkyX.
                         if (Settings.Default.OnlyFocusBetweenExposures == true)
                         {
-                            if (giType == MainCameras.MaxIm || giType == MainCameras.TheSkyX)
+                            if (mainCameraType == MainCameras.MaxIm || mainCameraType == MainCameras.TheSkyX)
                             {
-                                myMainCamera = AccessMainCamera.AccessMainCameras(giType, strId2);
+                                myMainCamera = AccessMainCamera.AccessMainCameras(mainCameraType, strId);
                                 this.myMainCamera.Connected = true;
                             }
                         }
@@ -378,10 +377,8 @@ namespace FocusLockUI
                 }
                 catch (Exception ex)
                 {
-                    // The + operators bind before ??, so the ?? applies to the whole joined
-                    // string, which can never be null.
                     MessageBox.Show(MessageStorage.FilterWheelConnectionError + Environment.NewLine + Environment.NewLine + "Error message follows (if available):"
-                        + Environment.NewLine + Environment.NewLine + ex.Message ?? string.Empty);
+                        + Environment.NewLine + Environment.NewLine + ex.Message);
                 }
             }
             else
@@ -403,18 +400,16 @@ namespace FocusLockUI
                         MessageBox.Show("I was unable to connect to the FilterWheel. Please check connections and try again. If you are using TheSkyX the filterwheel and camera must be connected in TheSkyX before you can connect here.");
                         return;
                     }
-                    {
 
-                        ConnectFilterWheelButton.Text = "Disconnect";
-                        FilterWheelStatus.BackColor = Color.Green;
-                        SelectFilterWheelButton.Enabled = false;
-                    }
+                    ConnectFilterWheelButton.Text = "Disconnect";
+                    FilterWheelStatus.BackColor = Color.Green;
+                    SelectFilterWheelButton.Enabled = false;
 
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show(MessageStorage.FilterWheelConnectionError + Environment.NewLine + Environment.NewLine
-                        + "Error message follows (if available):" + Environment.NewLine + Environment.NewLine + ex.Message ?? string.Empty);
+                        + "Error message follows (if available):" + Environment.NewLine + Environment.NewLine + ex.Message);
                 }
             }
         }

@@ -11,7 +11,7 @@ namespace FocusLockUI
     static class FilterWheelOffsetStorage
     {
 
-        static private string path = (Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\FocusLock").ToString();
+        static private string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\FocusLock";
         static string focusOffsetsFileName = "FocusOffsets.xml";
 
         static internal void saveOffsets(ConcurrentDictionary<string, double> dictionary)
