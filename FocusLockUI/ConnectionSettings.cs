@@ -482,19 +482,17 @@ namespace FocusLockUI
                 {
                         EventLogger.LogMessage("Camera Connection Error, ASCOM\n" + ex + "\n" + ex.Message, TraceLevel.Error);
                 }
+                // Runs after a chooser exception too. An empty ProgID here disables the
+                // camera's Connect button.
+                if (ProgIdCamera == null || ProgIdCamera == "")
                 {
-                    // Runs after a chooser exception too. An empty ProgID here disables the
-                    // camera's Connect button.
-                    if (ProgIdCamera == null || ProgIdCamera == "")
-                    {
-                        this.Enabled = true;
-                        this.Show();
-                        this.ConnectCameraButton.Enabled = false;
-                    }
-                    else
-                    {
-                        this.ConnectCameraButton.Enabled = true;
-                    }
+                    this.Enabled = true;
+                    this.Show();
+                    this.ConnectCameraButton.Enabled = false;
+                }
+                else
+                {
+                    this.ConnectCameraButton.Enabled = true;
                 }
 
                 // The window is shown again on every path that does not return early.
