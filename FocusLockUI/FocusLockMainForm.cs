@@ -733,7 +733,7 @@ namespace FocusLockUI
                         {
                             //You don't want to abort the calibration
                             if (
-                                MessageBox.Show(MessageStorage.ToShortCalibrationError, "Abort?", MessageBoxButtons.YesNo) ==
+                                MessageBox.Show(MessageStorage.TooShortCalibrationError, "Abort?", MessageBoxButtons.YesNo) ==
                                 DialogResult.No)
                             {
                                 return;
@@ -818,7 +818,7 @@ namespace FocusLockUI
                         {
                             //You don't want to abort the calibration
                             if (
-                                MessageBox.Show(MessageStorage.ToShortCalibrationError, "Abort?", MessageBoxButtons.YesNo) ==
+                                MessageBox.Show(MessageStorage.TooShortCalibrationError, "Abort?", MessageBoxButtons.YesNo) ==
                                 DialogResult.No)
                             {
                                 return;

@@ -268,7 +268,7 @@ namespace FocusLockUI
             /// <summary>
             /// Gets Message: Manual Calibration has too few data points to function
             /// </summary>
-            internal static string ToShortCalibrationError
+            internal static string TooShortCalibrationError
             {
                 get
                 {

@@ -81,7 +81,7 @@ namespace FocusLock.Tests
                     Assert.EndsWith("Calibration", State());
 
                     IAsyncResult click = Ui.BeginClick(Ui.Main, menu);
-                    Assert.Equal(MessageStorage.ToShortCalibrationError, Ui.Answer(DialogResult.Yes));
+                    Assert.Equal(MessageStorage.TooShortCalibrationError, Ui.Answer(DialogResult.Yes));
                     Assert.Contains("pre-calibration position", Ui.Answer(DialogResult.No));
                     Ui.End(click);
                     Assert.Equal("Standby", State());
