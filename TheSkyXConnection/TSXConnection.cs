@@ -68,16 +68,16 @@ namespace TheSkyXConnection {
         }
         //helper function to convert image arrays into arrays
         //that TSX 2.0 can take in
-        public static int[,] LineArrayToImageArray(Array oar, int Xsize, int Ysize) {
-            int[,] betteroar = new int[Xsize, Ysize];
+        public static int[,] LineArrayToImageArray(Array lineArray, int Xsize, int Ysize) {
+            int[,] imageArray = new int[Xsize, Ysize];
             int k = 0;
             for (int i = 0; i < Xsize * Ysize; i++) {
                 if (i > 0 && i % Xsize == 0) {
                     k++;
                 }
-                betteroar[(i % Xsize), k] = (int)oar.GetValue(i);
+                imageArray[(i % Xsize), k] = (int)lineArray.GetValue(i);
             }
-            return betteroar;
+            return imageArray;
         }
         private static int counter = 0;
         public static void ImageOppPerformed() {
